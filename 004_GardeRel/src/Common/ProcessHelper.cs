@@ -1,0 +1,51 @@
+using System;
+using System.Diagnostics;
+using System.Management;
+using System.IO;
+
+namespace Common
+{
+    public class ProcessHelper
+    {
+        /// <summary>
+        /// Returns the executable's file name, or an empty string when no process has that ID.
+        /// </summary>
+        public static string GetProcessExeName(int processID)
+        {
+            Process process;
+            string exePath;
+            string exeName;
+            try
+            {
+                process = Process.GetProcessById(processID);
+                exePath = process.MainModule.FileName;
+                exeName = Path.GetFileName(exePath);
+                return exeName;
+            }
+
+            catch
+            {
+                ManagementClass mgmtClass = new ManagementClass("Win32_Process");
+                ManagementObjectCollection mgmtClassInstances = mgmtClass.GetInstances();
+
+                foreach (ManagementObject mgmtObject in mgmtClassInstances)
+                {
+                    // WMI reports ProcessId as an unsigned integer, so it is unboxed as uint
+                    // before the conversion.
+                    int pid = (int)((uint)mgmtObject["ProcessId"]);
+                    if (pid == processID)
+                    {
+                        try
+                        {
+                            string name = (String)mgmtObject["Name"];
+                            return name;
+                        }
+                        catch (Exception ex) { Console.WriteLine(ex.Message); }
+                    }
+                }
+            }
+
+            return "";
+        }
+    }
+}

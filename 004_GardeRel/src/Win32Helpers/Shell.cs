@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+namespace Win32Helpers
+{
+    /// <summary>
+    /// Sets the AppUserModelID Windows uses to group taskbar buttons.
+    /// </summary>
+    public class Shell
+    {
+        [DllImport("shell32.dll", SetLastError = true)]
+        public static extern void SetCurrentProcessExplicitAppUserModelID([MarshalAs(UnmanagedType.LPWStr)] string AppID);
+    }
+}

@@ -1,5 +1,6 @@
 // Stand-in for the audio driver's analytics service (a COM library of the driver, not rebuilt here).
-// It sends nothing anywhere: it keeps in memory what it was given, so a test can read it.
+// It sends nothing anywhere: like the machine-wide service it stands for, it keeps in memory (one
+// record a process) what it was given, so a test can read it.
 using System.Collections.Generic;
 
 namespace AnalyticsTrackerLib
@@ -20,9 +21,9 @@ namespace AnalyticsTrackerLib
     public class ControlClass : Control
     {
         public static bool Enabled = true;
-        public readonly Dictionary<string, string> Registered = new Dictionary<string, string>();
-        public readonly List<KeyValuePair<string, int>> Sent = new List<KeyValuePair<string, int>>();
-        public string Language;
+        public static readonly Dictionary<string, string> Registered = new Dictionary<string, string>();
+        public static readonly List<KeyValuePair<string, int>> Sent = new List<KeyValuePair<string, int>>();
+        public static string Language;
 
         public void RegisterAction(string action, string category, string[] tags, bool newSession) { Registered[action] = category; }
         public void UnregisterAction(string action) { Registered.Remove(action); }

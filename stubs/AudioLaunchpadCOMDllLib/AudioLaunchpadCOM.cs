@@ -1,0 +1,179 @@
+// Stand-in for the audio driver's launchpad service (a COM library of the driver, not rebuilt here).
+// Plain in-memory: one service per machine, so every instance shares the same three configs of six
+// pads (file, colour, shortcut), the on/off and switch-config shortcuts, the state and the selected
+// config, and calls every registered observer when these change. It renders no sound and hooks no
+// keyboard: Play ends at once (OnSoundComplete, or OnSoundFailed when the file is missing), and a
+// shortcut capture ends only when cancelled. Reset restores the defaults: the callers do not show
+// the format of the XML file they name.
+using System.Collections.Generic;
+using System.IO;
+
+namespace AudioLaunchpadCOMDllLib
+{
+    public interface IObserver
+    {
+        void OnSoundComplete(uint uPadIndex);
+        void OnSoundFailed(uint uPadIndex);
+        void OnShortcutCaptureComplete(uint uShortcut);
+        void OnShortcutCaptureCancelled();
+        void OnStateChanged(bool bCurrentState);
+        void OnConfigSwitched(uint uConfigIndex);
+    }
+
+    public interface IAudioLaunchpadCOM
+    {
+        void GetConfig(out uint uConfigIndex);
+        void SetConfig(uint uConfigIndex);
+        void GetState(out bool bState);
+        void SetState(bool bState);
+        void Reset(string xmlFile);
+        void RegisterObserver(ref IObserver observer);
+        void UnregisterObserver(ref IObserver observer);
+        void Play(uint uConfigIndex, uint uPadIndex);
+        void Stop(uint uConfigIndex, uint uPadIndex);
+        void GetMediaFilename(uint uConfigIndex, uint uPadIndex, out string fileName);
+        void SetMediaFilename(uint uConfigIndex, uint uPadIndex, string fileName);
+        void GetMediaColor(uint uConfigIndex, uint uPadIndex, out uint color);
+        void SetMediaColor(uint uConfigIndex, uint uPadIndex, uint color);
+        void GetMediaShortcut(uint uConfigIndex, uint uPadIndex, out uint uShortcut);
+        void SetMediaShortcut(uint uConfigIndex, uint uPadIndex, uint uShortcut);
+        void GetONOFFShortcut(out uint uShortcut);
+        void SetONOFFShortcut(uint uShortcut);
+        void GetSwitchConfigShortcut(out uint uShortcut);
+        void SetSwitchConfigShortcut(uint uShortcut);
+        void StartShortcutCapture();
+        void CancelShortcutCapture();
+    }
+
+    public interface AudioLaunchpadCOM : IAudioLaunchpadCOM { }
+
+    public class AudioLaunchpadCOMClass : AudioLaunchpadCOM
+    {
+        const int ConfigCount = 3;
+        const int PadCount = 6;
+
+        static readonly List<IObserver> s_observers = new List<IObserver>();
+        static string[,] s_fileNames = new string[ConfigCount, PadCount];
+        static uint[,] s_colors = new uint[ConfigCount, PadCount];
+        static uint[,] s_shortcuts = new uint[ConfigCount, PadCount];
+        static uint s_onOffShortcut;
+        static uint s_switchConfigShortcut;
+        static uint s_config;
+        static bool s_state;
+        static bool s_capturing;
+
+        static AudioLaunchpadCOMClass()
+        {
+            ClearPads();
+        }
+
+        static void ClearPads()
+        {
+            for (int i = 0; i < ConfigCount; i++)
+                for (int j = 0; j < PadCount; j++)
+                {
+                    s_fileNames[i, j] = "";
+                    s_colors[i, j] = 0;
+                    s_shortcuts[i, j] = 0;
+                }
+        }
+
+        // A COM server ignores a sink that fails, so one observer's exception does not reach the caller.
+        static void Notify(System.Action<IObserver> call)
+        {
+            IObserver[] observers;
+            lock (s_observers)
+                observers = s_observers.ToArray();
+            foreach (IObserver observer in observers)
+            {
+                try { call(observer); }
+                catch (System.Exception) { }
+            }
+        }
+
+        public void GetConfig(out uint uConfigIndex) { uConfigIndex = s_config; }
+
+        public void SetConfig(uint uConfigIndex)
+        {
+            if (uConfigIndex >= ConfigCount)
+                throw new System.ArgumentOutOfRangeException("uConfigIndex");
+            if (s_config == uConfigIndex)
+                return;
+            s_config = uConfigIndex;
+            Notify(o => o.OnConfigSwitched(uConfigIndex));
+        }
+
+        public void GetState(out bool bState) { bState = s_state; }
+
+        public void SetState(bool bState)
+        {
+            if (s_state == bState)
+                return;
+            s_state = bState;
+            Notify(o => o.OnStateChanged(bState));
+        }
+
+        public void Reset(string xmlFile)
+        {
+            ClearPads();
+            s_onOffShortcut = 0;
+            s_switchConfigShortcut = 0;
+            SetState(false);
+            SetConfig(0);
+        }
+
+        public void RegisterObserver(ref IObserver observer)
+        {
+            lock (s_observers)
+                if (!s_observers.Contains(observer))
+                    s_observers.Add(observer);
+        }
+
+        public void UnregisterObserver(ref IObserver observer)
+        {
+            lock (s_observers)
+                s_observers.Remove(observer);
+        }
+
+        public void Play(uint uConfigIndex, uint uPadIndex)
+        {
+            if (File.Exists(s_fileNames[uConfigIndex, uPadIndex]))
+                Notify(o => o.OnSoundComplete(uPadIndex));
+            else
+                Notify(o => o.OnSoundFailed(uPadIndex));
+        }
+
+        // Play has already ended, so nothing is left to stop.
+        public void Stop(uint uConfigIndex, uint uPadIndex) { }
+
+        public void GetMediaFilename(uint uConfigIndex, uint uPadIndex, out string fileName) { fileName = s_fileNames[uConfigIndex, uPadIndex]; }
+
+        public void SetMediaFilename(uint uConfigIndex, uint uPadIndex, string fileName) { s_fileNames[uConfigIndex, uPadIndex] = fileName ?? ""; }
+
+        public void GetMediaColor(uint uConfigIndex, uint uPadIndex, out uint color) { color = s_colors[uConfigIndex, uPadIndex]; }
+
+        public void SetMediaColor(uint uConfigIndex, uint uPadIndex, uint color) { s_colors[uConfigIndex, uPadIndex] = color; }
+
+        public void GetMediaShortcut(uint uConfigIndex, uint uPadIndex, out uint uShortcut) { uShortcut = s_shortcuts[uConfigIndex, uPadIndex]; }
+
+        public void SetMediaShortcut(uint uConfigIndex, uint uPadIndex, uint uShortcut) { s_shortcuts[uConfigIndex, uPadIndex] = uShortcut; }
+
+        public void GetONOFFShortcut(out uint uShortcut) { uShortcut = s_onOffShortcut; }
+
+        public void SetONOFFShortcut(uint uShortcut) { s_onOffShortcut = uShortcut; }
+
+        public void GetSwitchConfigShortcut(out uint uShortcut) { uShortcut = s_switchConfigShortcut; }
+
+        public void SetSwitchConfigShortcut(uint uShortcut) { s_switchConfigShortcut = uShortcut; }
+
+        public void StartShortcutCapture() { s_capturing = true; }
+
+        public void CancelShortcutCapture()
+        {
+            if (!s_capturing)
+                return;
+            s_capturing = false;
+            Notify(o => o.OnShortcutCaptureCancelled());
+        }
+    }
+}

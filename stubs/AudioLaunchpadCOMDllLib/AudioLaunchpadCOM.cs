@@ -53,9 +53,9 @@ namespace AudioLaunchpadCOMDllLib
         const int PadCount = 6;
 
         static readonly List<IObserver> s_observers = new List<IObserver>();
-        static string[,] s_fileNames = new string[ConfigCount, PadCount];
-        static uint[,] s_colors = new uint[ConfigCount, PadCount];
-        static uint[,] s_shortcuts = new uint[ConfigCount, PadCount];
+        static readonly string[,] s_fileNames = new string[ConfigCount, PadCount];
+        static readonly uint[,] s_colors = new uint[ConfigCount, PadCount];
+        static readonly uint[,] s_shortcuts = new uint[ConfigCount, PadCount];
         static uint s_onOffShortcut;
         static uint s_switchConfigShortcut;
         static uint s_config;

@@ -24,18 +24,18 @@ namespace GfxHookAppListPipeComDllLib
     {
         public static readonly HashSet<string> Certified = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        class Application
+        class Entry
         {
             public string UninstallId = "";
             public string DisplayName = "";
             public bool Enabled;
         }
 
-        static readonly Dictionary<string, Application> s_applications = new Dictionary<string, Application>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, Entry> s_applications = new Dictionary<string, Entry>(StringComparer.OrdinalIgnoreCase);
 
-        static Application Find(string name)
+        static Entry Find(string name)
         {
-            Application app;
+            Entry app;
             s_applications.TryGetValue(name, out app);
             return app;
         }
@@ -44,13 +44,13 @@ namespace GfxHookAppListPipeComDllLib
 
         public void GetDisplayName(string exeName, out string displayName)
         {
-            Application app = Find(exeName);
+            Entry app = Find(exeName);
             displayName = app != null ? app.DisplayName : "";
         }
 
         public void GetUninstallId(string exeName, out string uninstallId)
         {
-            Application app = Find(exeName);
+            Entry app = Find(exeName);
             uninstallId = app != null ? app.UninstallId : "";
         }
 
@@ -58,23 +58,23 @@ namespace GfxHookAppListPipeComDllLib
 
         public void IsUserEnabled(string name, out bool enabled)
         {
-            Application app = Find(name);
+            Entry app = Find(name);
             enabled = app != null && app.Enabled;
         }
 
         public void SetUserEnabled(string name, bool enabled)
         {
-            Application app = Find(name);
+            Entry app = Find(name);
             if (app == null)
-                s_applications[name] = app = new Application();
+                s_applications[name] = app = new Entry();
             app.Enabled = enabled;
         }
 
         public void AddUpdateApplication(string exeName, uint flags, string uninstallId, string displayName)
         {
-            Application app = Find(exeName);
+            Entry app = Find(exeName);
             if (app == null)
-                s_applications[exeName] = app = new Application();
+                s_applications[exeName] = app = new Entry();
             app.UninstallId = uninstallId ?? "";
             app.DisplayName = displayName ?? "";
         }

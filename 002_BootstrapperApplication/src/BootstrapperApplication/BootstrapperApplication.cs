@@ -264,7 +264,7 @@ namespace BootstrapperApplication
             if (_silentResult == -2147024664)
             {
                 // relaunch
-                if (Command.Resume != ResumeType.Unexpected)
+                if (Command.Resume != ResumeType.Interrupted)
                 {
                     var args = Environment.GetCommandLineArgs();
                     var exe = args[0];

@@ -1,4 +1,5 @@
 using NahimicSettingsControlLib;
+using BriberoProtocol;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -12,6 +13,7 @@ using System.Threading;
 using NAudio.Wave;
 using System.Runtime.InteropServices;
 using NAudio.Dmo;
+using PropVariant = BriberoProtocol.PropVariant;
 
 namespace AudioDeviceManager
 {
@@ -859,7 +861,7 @@ namespace AudioDeviceManager
         {
             try
             {
-                IDeviceTopology deviceTopo = mmDevice.DeviceTopology;
+                IDeviceTopology deviceTopo = mmDevice.GetDeviceTopology();
 
                 if (deviceTopo != null)
                 {
@@ -1643,7 +1645,7 @@ namespace AudioDeviceManager
         {
             try
             {
-                IDeviceTopology deviceTopo = _mmDevice.DeviceTopology;
+                IDeviceTopology deviceTopo = _mmDevice.GetDeviceTopology();
                 if (deviceTopo != null)
                 {
                     IConnector plug = null;
@@ -1985,7 +1987,7 @@ namespace AudioDeviceManager
             {
                 return -1;
             }
-            return this.ID.ToUpper().CompareTo(device.ToString().ToUpper());
+            return this.ID.ToUpper().CompareTo(device.ID.ToUpper());
         }
 
 

@@ -166,13 +166,13 @@ namespace AudioDeviceManager
             {
                 // Beam forming only applies to internal microphones. Other device types always
                 // read as off, and the short-circuit skips the store read.
-                return _device.ObnenexType == EAudioDeviceType.InternalMicrophone &&
+                return _device.NahimicType == EAudioDeviceType.InternalMicrophone &&
                     GetBoolPropertyValue(_device.ID, true, _beamFormingPropKey);
             }
             set
             {
                 // Writes for non-internal microphones are silently dropped.
-                if (_device.ObnenexType == EAudioDeviceType.InternalMicrophone) {
+                if (_device.NahimicType == EAudioDeviceType.InternalMicrophone) {
                     SetBoolPropertyValue(_device.ID, true, _beamFormingPropKey, value);
                 }
             }

@@ -221,7 +221,7 @@ namespace GardeRel
                 return false;
             }
 
-            return IsHwidCompatible(DefaultDevice.Hwid) && IsTypeCompatible(DefaultDevice.ObnenexType, DefaultDevice.DataFlow);
+            return IsHwidCompatible(DefaultDevice.Hwid) && IsTypeCompatible(DefaultDevice.NahimicType, DefaultDevice.DataFlow);
         }
         private bool IsTypeCompatible(AudioDeviceManager.EAudioDeviceType type, NAudio.CoreAudioApi.DataFlow dataflow)
         {

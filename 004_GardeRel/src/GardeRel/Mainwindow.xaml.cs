@@ -1,0 +1,34 @@
+using System;
+using System.Windows;
+
+namespace GardeRel
+{
+    /// <summary>
+    /// The program's window: one tab each for the audio, microphone, HD audio recorder and sound
+    /// tracker pages. AboutWindow finds the tabs by name.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+
+            // App sets at most one of the two from the command line (/show_mic, /show_audio).
+            if (App.ShowMic)
+            {
+                tabItemMicrophone.IsSelected = true;
+            }
+            else if (App.ShowAudio)
+            {
+                tabItemAudio.IsSelected = true;
+            }
+        }
+
+        /// <summary>
+        /// Lets the tabs that follow the window's activation refresh themselves.
+        /// </summary>
+        private void Window_Activated(object sender, EventArgs e)
+        {
+        }
+    }
+}

@@ -97,6 +97,18 @@ namespace GardeRel
             }
         }
 
+        public static bool ShowAudioCaptureNotificationPopup
+        {
+            get
+            {
+                return readXmlData<bool>("ShowAudioCaptureNotificationPopup", true);
+            }
+            set
+            {
+                writeXmlData<bool>("ShowAudioCaptureNotificationPopup", value);
+            }
+        }
+
         static string settingsFileName = "NahimicApp.pref";
         /// <summary>
         /// Must stay below tempFolderPath, because static fields initialize in text order. Above

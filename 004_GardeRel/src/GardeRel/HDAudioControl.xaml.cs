@@ -2,7 +2,6 @@ namespace GardeRel {
 	using System;
 	using System.Windows.Controls;
 	using GardeRel.Data;
-	using com.obnenex.GardeRel;
     using System.Windows;
     using System.ComponentModel;
     using System.Windows.Media.Animation;

@@ -175,7 +175,8 @@ namespace GardeRel
         /// </summary>
         private void ShortcutControl_Loaded(object sender, RoutedEventArgs e)
         {
-            _audioLaunchpadCom.RegisterObserver(this);
+            IObserver observer = this;
+            _audioLaunchpadCom.RegisterObserver(ref observer);
 
             _shortcutType = Shortcut;
             _audiopad = AudioPad;
@@ -187,7 +188,8 @@ namespace GardeRel
         /// </summary>
         private void ShortcutControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            _audioLaunchpadCom.UnregisterObserver(this);
+            IObserver observer = this;
+            _audioLaunchpadCom.UnregisterObserver(ref observer);
             CancelShortcutCapture();
         }
 

@@ -280,7 +280,7 @@ namespace GardeRel.Data
         }
 
         //Notify property changed
-        private void NotifyPropertyChanged(String propertyName)
+        public void NotifyPropertyChanged(String propertyName)
         {
             if (this.PropertyChanged != null)
             {

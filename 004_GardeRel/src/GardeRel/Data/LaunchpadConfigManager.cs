@@ -41,6 +41,16 @@ namespace GardeRel.Data
             return PadList[id];
         }
         const uint AudioPadCount = 6;
+
+        /// <summary>
+        /// A config's position in LaunchpadConfigManager.ConfigList, which equals its ID.
+        /// </summary>
+        public enum LaunchpadConfigID
+        {
+            Config1,
+            Config2,
+            Config3
+        }
     }
 
     public class LaunchpadConfigManager : AudioLaunchpadCOMDllLib.IObserver

@@ -53,7 +53,7 @@ namespace GardeRel
             get
             {
                 INSApplication application = null;
-                NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(ref application);
+                NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out application);
                 return application;
             }
         }
@@ -110,11 +110,11 @@ namespace GardeRel
                     _applicationProfiles = new ObservableCollection<NSProfile>();
 
                     int count = 0;
-                    NahimicSettingsControl.s_NahimicSettings.GetProfileCount(ref count);
+                    NahimicSettingsControl.s_NahimicSettings.GetProfileCount(out count);
                     for (int i = 0; i < count; i++)
                     {
                         INSProfile profile = null;
-                        NahimicSettingsControl.s_NahimicSettings.GetProfile(i, ref profile);
+                        NahimicSettingsControl.s_NahimicSettings.GetProfile(i, out profile);
                         NSProfile nsProfile = new NSProfile(profile);
                         _applicationProfiles.Add(nsProfile);
                     }

@@ -71,7 +71,7 @@ namespace GardeRel
                 DataFlow = Device.DataFlow;
                 UpdateStereoState();
                 Device.PropertyChanged += _currentAudioDevice_PropertyChanged;
-                RtkFxController = new AudioDeviceManager.DaltazoFxController(Device);
+                RtkFxController = AudioDeviceManager.DaltazoFxController.BuildController(Device);
             }
             NotifyPropertyChanged("Device");
             NotifyPropertyChanged("RtkFxController");

@@ -17,6 +17,7 @@ using LanguageManagerCOMLib;
 
 using System.Collections.ObjectModel;
 using AudioDeviceManagerLib;
+using WaveFormatExtensible = AudioDeviceManager.WaveFormatExtensible;
 
 namespace GardeRel
 {

@@ -12,7 +12,6 @@ using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 using Microsoft.Win32;
 using GardeRel.Data;
-using GardeRel.Utils;
 using GardeRel.Popups;
 using NahimicSettingsWPFControls;
 using NahimicSettingsWPFControls.ProfileControls;

@@ -245,7 +245,7 @@ namespace GardeRel
         private void EQProfiles_Click(object sender, RoutedEventArgs e)
         {
 
-            Button btn = (Button)sender;
+            RadioButton btn = (RadioButton)sender;
             // The button's Name picks the preset, so it must equal an enum member name.
             EEqPresetType preset = ConvertEQPresetNameToType(btn.Name);
 

@@ -29,6 +29,7 @@ namespace GardeRel
         /// </summary>
         private void Window_Activated(object sender, EventArgs e)
         {
+            TabAudio.HandleWindowActivated();
         }
     }
 }

@@ -18,6 +18,8 @@ namespace RadarControlLib
         void GetPosition(out float x, out float y);
         void SetPosition(float x, float y);
         void SetStateShortcut(uint uShortcut);
+        void GetCursorColor(out uint argb);
+        void SetCursorColor(uint argb);
     }
 
     [ComImport, Guid("3F6A2C1E-8B47-4D95-A0E3-5C7D19B2F468"), CoClass(typeof(RadarControlClass))]
@@ -29,12 +31,14 @@ namespace RadarControlLib
         const bool DefaultState = false;
         const float DefaultScale = 0.2f;
         const float DefaultAlpha = 1f;
+        const uint DefaultCursorColor = 0xFFFF00FF; // magenta, as 0xAARRGGBB
 
         static bool s_state = DefaultState;
         static float s_scale = DefaultScale;
         static float s_alpha = DefaultAlpha;
         static float s_x, s_y;
         static uint s_stateShortcut;
+        static uint s_cursorColor = DefaultCursorColor;
 
         public void Reset(string xmlFile)
         {
@@ -43,6 +47,7 @@ namespace RadarControlLib
             s_alpha = DefaultAlpha;
             s_x = 0;
             s_y = 0;
+            s_cursorColor = DefaultCursorColor;
         }
 
         public void GetState(out bool bState) { bState = s_state; }
@@ -62,5 +67,9 @@ namespace RadarControlLib
         public void SetPosition(float x, float y) { s_x = x; s_y = y; }
 
         public void SetStateShortcut(uint uShortcut) { s_stateShortcut = uShortcut; }
+
+        public void GetCursorColor(out uint argb) { argb = s_cursorColor; }
+
+        public void SetCursorColor(uint argb) { s_cursorColor = argb; }
     }
 }

@@ -3,7 +3,7 @@ using GardeRel.Properties;
 using GardeRel.Registry;
 using GardeRel.Tools;
 using GardeRel.SoundTrackerPages;
-using ObnenexV3SettingsWPFControls.Properties;
+using NahimicV3SettingsWPFControls.Properties;
 using System;
 using System.Management;
 using System.Windows;

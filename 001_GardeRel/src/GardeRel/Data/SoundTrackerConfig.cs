@@ -17,6 +17,18 @@ namespace GardeRel.Data
 
         private RadarControl _controller = new RadarControl();
 
+        /// <summary>
+        /// Where the overlay sits on the screen: one of the four edges, or a custom place.
+        /// </summary>
+        public enum SoundTrackerPosition
+        {
+            Left,
+            Top,
+            Right,
+            Bottom,
+            Custom
+        }
+
         #region Events
         /// <summary>
         /// Occurs when a property value changes.
@@ -200,6 +212,26 @@ namespace GardeRel.Data
                 // The controller stores floats, so the doubles are narrowed on write.
                 this._controller.SetPosition((float)value.Item1, (float)value.Item2);
                 this.NotifyPropertyChanged("Position");
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the colour of the overlay's cursor. The controller stores it as 0xAARRGGBB.
+        /// </summary>
+        public System.Windows.Media.SolidColorBrush CursorColor
+        {
+            get
+            {
+                uint argb;
+                this._controller.GetCursorColor(out argb);
+                return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb));
+            }
+
+            set
+            {
+                System.Windows.Media.Color color = value.Color;
+                this._controller.SetCursorColor(((uint)color.A << 24) | ((uint)color.R << 16) | ((uint)color.G << 8) | color.B);
+                this.NotifyPropertyChanged("CursorColor");
             }
         }
         #endregion Properties

@@ -22,7 +22,7 @@ using GardeRel.Data;
 
 using Application = System.Windows.Application;
 using AudioDeviceManager;
-using ObnenexSettingsWPFControls;
+using NahimicSettingsWPFControls;
 using MessageBox = System.Windows.MessageBox;
 using UserControl = System.Windows.Controls.UserControl;
 using AnalyticsService;
@@ -499,8 +499,8 @@ namespace GardeRel.SoundTrackerPages
 
         public void RenderDefaultDevice_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only a "ObnenexType" change affects compatibility.
-            if (e.PropertyName == "ObnenexType")
+            // Only a "NahimicType" change affects compatibility.
+            if (e.PropertyName == "NahimicType")
             {
                 UpdateRenderDefaultDeviceCompatibleState();
             }

@@ -30,6 +30,7 @@ namespace GardeRel
         private void Window_Activated(object sender, EventArgs e)
         {
             if (TabHDAudio.IsLoaded) TabHDAudio.HandleWindowActivated();
+            TabMicro.HandleWindowActivated();
         }
     }
 }

@@ -1,6 +1,5 @@
 using AnalyticsService;
 using AudioDeviceManager;
-using AudioLaunchpad;
 using NahimicSettingsWPFControls;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;

@@ -31,6 +31,7 @@ namespace GardeRel
         {
             TabAudio.HandleWindowActivated();
             if (TabHDAudio.IsLoaded) TabHDAudio.HandleWindowActivated();
+            TabMicro.HandleWindowActivated();
         }
     }
 }

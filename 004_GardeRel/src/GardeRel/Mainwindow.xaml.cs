@@ -33,5 +33,16 @@ namespace GardeRel
             if (TabHDAudio.IsLoaded) TabHDAudio.HandleWindowActivated();
             TabMicro.HandleWindowActivated();
         }
+
+        /// <summary>
+        /// Opens the About window (language, analytics choice, master reset) over this window.
+        /// </summary>
+        private void AboutButton_Click(object sender, RoutedEventArgs e)
+        {
+            ((App)Application.Current).AnalyticsTracker.SendAction(AnalyticsService.Tracker.Action.OpenPreferences);
+            AboutWindow aboutWindow = new AboutWindow(this);
+            aboutWindow.Owner = this;
+            aboutWindow.ShowDialog();
+        }
     }
 }

@@ -1,7 +1,9 @@
 // Stand-in for the audio driver's language service (a COM library of the driver, not rebuilt here).
 // Plain in-memory: one language for the whole process, supported languages are every ENhLanguage,
 // and setting the language notifies every registered client.
+// LanguageManagerCOM carries CoClass like a tlbimp interface, since a caller writes `new LanguageManagerCOM()`.
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 
 namespace LanguageManagerCOMLib
 {
@@ -35,6 +37,7 @@ namespace LanguageManagerCOMLib
         void UnregisterNotificationClient(ILanguageNotificationClient client);
     }
 
+    [ComImport, Guid("8D2E5B71-4C09-4A3F-9E6B-17F0C3A8D254"), CoClass(typeof(LanguageManagerCOMClass))]
     public interface LanguageManagerCOM : ILanguageManager { }
 
     public class LanguageManagerCOMClass : LanguageManagerCOM

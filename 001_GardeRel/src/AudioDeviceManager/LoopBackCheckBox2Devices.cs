@@ -107,11 +107,11 @@ namespace AudioDeviceManager
             bool b2 = false;
             if (MMDeviceId1 != null)
             {
-                _sDevManager.GetCaptureLoopbackState(MMDeviceId1, ref b1);
+                _sDevManager.GetCaptureLoopbackState(MMDeviceId1, out b1);
             }
             if (MMDeviceId2 != null)
             {
-                _sDevManager.GetCaptureLoopbackState(MMDeviceId2, ref b2);
+                _sDevManager.GetCaptureLoopbackState(MMDeviceId2, out b2);
             }
             // Checked if either device has loopback on. If this changes IsChecked, Checked or
             // Unchecked fire and write the value to both devices, so one on and one off ends with

@@ -1,5 +1,6 @@
 // Stand-in for the audio driver's sound tracker cursor service (a COM library of the driver, not rebuilt here).
-// Plain in-memory: it only keeps the sound tracker's on/off shortcut, one for the whole process.
+// Plain in-memory: it only keeps the sound tracker's on/off shortcut, one for the whole process; the overlay
+// stand-in (RadarControlLib) sets the same one.
 namespace Cursor2DControlLib
 {
     public interface ICursor2DControl

@@ -1,8 +1,10 @@
 // Stand-in for the audio driver's sound tracker overlay renderer (a COM library of the driver, not rebuilt here).
 // Plain in-memory: it keeps the overlay's settings, one set for the whole process, and draws nothing.
+// Its on/off shortcut is the one the cursor service stand-in keeps (Cursor2DControlLib): one setting of the driver.
 // Reset restores the defaults below: the callers do not show the format of the XML file they name.
 // RadarControl carries CoClass like a tlbimp interface, since its caller writes `new RadarControl()`.
 using System.Runtime.InteropServices;
+using Cursor2DControlLib;
 
 namespace RadarControlLib
 {
@@ -32,12 +34,12 @@ namespace RadarControlLib
         const float DefaultScale = 0.2f;
         const float DefaultAlpha = 1f;
         const uint DefaultCursorColor = 0xFFFF00FF; // magenta, as 0xAARRGGBB
+        const uint DefaultStateShortcut = 5480610; // Ctrl+Shift+S, the default SoundTrackerConfig writes
 
         static bool s_state = DefaultState;
         static float s_scale = DefaultScale;
         static float s_alpha = DefaultAlpha;
         static float s_x, s_y;
-        static uint s_stateShortcut;
         static uint s_cursorColor = DefaultCursorColor;
 
         public void Reset(string xmlFile)
@@ -48,6 +50,7 @@ namespace RadarControlLib
             s_x = 0;
             s_y = 0;
             s_cursorColor = DefaultCursorColor;
+            SetStateShortcut(DefaultStateShortcut);
         }
 
         public void GetState(out bool bState) { bState = s_state; }
@@ -66,7 +69,7 @@ namespace RadarControlLib
 
         public void SetPosition(float x, float y) { s_x = x; s_y = y; }
 
-        public void SetStateShortcut(uint uShortcut) { s_stateShortcut = uShortcut; }
+        public void SetStateShortcut(uint uShortcut) { new Cursor2DControlClass().SetStateShortcut(uShortcut); }
 
         public void GetCursorColor(out uint argb) { argb = s_cursorColor; }
 

@@ -1,12 +1,14 @@
 // Stand-in for the audio driver's launchpad service (a COM library of the driver, not rebuilt here).
 // Plain in-memory: one service per machine, so every instance shares the same three configs of six
 // pads (file, colour, shortcut), the on/off and switch-config shortcuts, the state and the selected
-// config, and calls every registered observer when these change. It renders no sound and hooks no
-// keyboard: Play ends at once (OnSoundComplete, or OnSoundFailed when the file is missing), and a
-// shortcut capture ends only when cancelled. Reset restores the defaults: the callers do not show
-// the format of the XML file they name.
+// config, and calls every registered observer when these change. Play plays the pad's file through
+// NAudio (OnSoundComplete at its end, OnSoundFailed when the file is missing or unreadable) and Stop
+// stops it. A shortcut capture takes the next key pressed in the program's windows with the
+// modifiers held (OnShortcutCaptureComplete), or ends when cancelled. Reset restores the defaults:
+// the callers do not show the format of the XML file they name.
 using System.Collections.Generic;
-using System.IO;
+using System.Windows.Input;
+using NAudio.Wave;
 
 namespace AudioLaunchpadCOMDllLib
 {
@@ -61,6 +63,7 @@ namespace AudioLaunchpadCOMDllLib
         static uint s_config;
         static bool s_state;
         static bool s_capturing;
+        static readonly WaveOutEvent[,] s_players = new WaveOutEvent[ConfigCount, PadCount];
 
         static AudioLaunchpadCOMClass()
         {
@@ -135,16 +138,58 @@ namespace AudioLaunchpadCOMDllLib
                 s_observers.Remove(observer);
         }
 
+        // Plays the pad again from the start if it is playing. The player reports the end on the
+        // thread that called Play where that thread has a synchronization context.
         public void Play(uint uConfigIndex, uint uPadIndex)
         {
-            if (File.Exists(s_fileNames[uConfigIndex, uPadIndex]))
-                Notify(o => o.OnSoundComplete(uPadIndex));
-            else
+            Stop(uConfigIndex, uPadIndex);
+            MediaFoundationReader reader = null;
+            WaveOutEvent player = null;
+            try
+            {
+                reader = new MediaFoundationReader(s_fileNames[uConfigIndex, uPadIndex]);
+                player = new WaveOutEvent();
+                player.Init(reader);
+            }
+            catch (System.Exception)
+            {
+                player?.Dispose();
+                reader?.Dispose();
                 Notify(o => o.OnSoundFailed(uPadIndex));
+                return;
+            }
+            player.PlaybackStopped += (s, e) =>
+            {
+                bool ended;
+                lock (s_players)
+                {
+                    // A stopped pad's player is no longer in its slot, and reports nothing.
+                    ended = s_players[uConfigIndex, uPadIndex] == player;
+                    if (ended)
+                        s_players[uConfigIndex, uPadIndex] = null;
+                }
+                player.Dispose();
+                reader.Dispose();
+                if (ended && e.Exception == null)
+                    Notify(o => o.OnSoundComplete(uPadIndex));
+                else if (ended)
+                    Notify(o => o.OnSoundFailed(uPadIndex));
+            };
+            lock (s_players)
+                s_players[uConfigIndex, uPadIndex] = player;
+            player.Play();
         }
 
-        // Play has already ended, so nothing is left to stop.
-        public void Stop(uint uConfigIndex, uint uPadIndex) { }
+        public void Stop(uint uConfigIndex, uint uPadIndex)
+        {
+            WaveOutEvent player;
+            lock (s_players)
+            {
+                player = s_players[uConfigIndex, uPadIndex];
+                s_players[uConfigIndex, uPadIndex] = null;
+            }
+            player?.Stop();
+        }
 
         public void GetMediaFilename(uint uConfigIndex, uint uPadIndex, out string fileName) { fileName = s_fileNames[uConfigIndex, uPadIndex]; }
 
@@ -166,14 +211,72 @@ namespace AudioLaunchpadCOMDllLib
 
         public void SetSwitchConfigShortcut(uint uShortcut) { s_switchConfigShortcut = uShortcut; }
 
-        public void StartShortcutCapture() { s_capturing = true; }
+        // Call on the thread of the program's windows: their keyboard input is watched.
+        public void StartShortcutCapture()
+        {
+            if (!s_capturing)
+                KeyboardCapture.Start(uShortcut =>
+                {
+                    s_capturing = false;
+                    Notify(o => o.OnShortcutCaptureComplete(uShortcut));
+                });
+            s_capturing = true;
+        }
 
         public void CancelShortcutCapture()
         {
             if (!s_capturing)
                 return;
             s_capturing = false;
+            KeyboardCapture.Stop();
             Notify(o => o.OnShortcutCaptureCancelled());
+        }
+    }
+
+    // Watches the WPF keyboard input of the calling thread for one key that is not a modifier. The
+    // shortcut packs one virtual-key code a byte from the lowest: the Ctrl, Shift and Alt held (left
+    // or right, as pressed), then the key; left Ctrl, left Shift and S give 0x53A0A2.
+    static class KeyboardCapture
+    {
+        static readonly Key[] s_modifiers = { Key.LeftCtrl, Key.RightCtrl, Key.LeftShift, Key.RightShift, Key.LeftAlt, Key.RightAlt };
+        static System.Action<uint> s_captured;
+
+        public static void Start(System.Action<uint> captured)
+        {
+            s_captured = captured;
+            InputManager.Current.PreProcessInput += OnPreProcessInput;
+        }
+
+        public static void Stop()
+        {
+            InputManager.Current.PreProcessInput -= OnPreProcessInput;
+        }
+
+        static void OnPreProcessInput(object sender, PreProcessInputEventArgs e)
+        {
+            KeyEventArgs args = e.StagingItem.Input as KeyEventArgs;
+            if (args == null || args.RoutedEvent != Keyboard.PreviewKeyDownEvent)
+                return;
+            Key key = args.Key == Key.System ? args.SystemKey : args.Key;
+            if (System.Array.IndexOf(s_modifiers, key) >= 0)
+                return;
+            uint shortcut = 0;
+            int shift = 0;
+            for (int i = 0; i < s_modifiers.Length; i += 2)
+            {
+                Key held = args.KeyboardDevice.IsKeyDown(s_modifiers[i]) ? s_modifiers[i]
+                    : args.KeyboardDevice.IsKeyDown(s_modifiers[i + 1]) ? s_modifiers[i + 1] : Key.None;
+                if (held != Key.None)
+                {
+                    shortcut |= (uint)KeyInterop.VirtualKeyFromKey(held) << shift;
+                    shift += 8;
+                }
+            }
+            shortcut |= (uint)KeyInterop.VirtualKeyFromKey(key) << shift;
+            // The captured key does not reach the program's controls.
+            e.Cancel();
+            Stop();
+            s_captured(shortcut);
         }
     }
 }

@@ -185,7 +185,7 @@ namespace GardeRel
         }
 
         /// <summary>
-        /// Devices are resolved here, before Loaded; DataContext is only set later in Initialize.
+        /// Devices are resolved here, before Loaded; DataContext is set later, in Initialize or Reset.
         /// </summary>
         public MicrophoneTab()
         {
@@ -426,6 +426,9 @@ namespace GardeRel
         /// </summary>
         public void Reset()
         {
+            // The resets go through bindings, which need the DataContext even if the tab was never
+            // loaded (Initialize sets it on Loaded).
+            this.DataContext = this;
             this.ResetLoopback();
             this.ResetRtk();
         }

@@ -31,6 +31,8 @@ namespace GardeRel.Data
             {
                 NSAudioProfile.Name = value;
                 NotifyPropertyChanged("Name");
+                // The profile bar binds NSAudioProfile.Name, and NSProfile raises no notice itself.
+                NotifyPropertyChanged("NSAudioProfile");
             }
         }
 

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace GardeRel.Tests
 {
+    [Collection("BootstrapperApplicationData.xml")]
     public class BundleInfoLoaderTests
     {
         [Fact]

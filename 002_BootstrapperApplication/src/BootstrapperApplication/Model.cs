@@ -17,12 +17,14 @@ namespace BootstrapperApplication
         private InstallationMode _mode;
         private int _progress;
         private string _errorMessage;
+        private bool _installed;
 
         public Model(BootstrapperApplication bootstrapper)
         {
             BootstrapperApplication = bootstrapper;
             BundleInfo = BundleInfoLoader.Load();
 
+            bootstrapper.DetectBegin += OnDetectBegin;
             bootstrapper.DetectPackageComplete += OnDetectPackageComplete;
             bootstrapper.DetectComplete += OnDetectComplete;
             bootstrapper.PlanComplete += OnPlanComplete;
@@ -67,6 +69,14 @@ namespace BootstrapperApplication
             set { _errorMessage = value; OnPropertyChanged("ErrorMessage"); }
         }
 
+        /// <summary>
+        /// The engine reports here whether the bundle itself is installed.
+        /// </summary>
+        private void OnDetectBegin(object sender, DetectBeginEventArgs e)
+        {
+            _installed = e.Installed;
+        }
+
         private void OnDetectPackageComplete(object sender, DetectPackageCompleteEventArgs e)
         {
             var package = BundleInfo.Packages.FirstOrDefault(p => p.Id == e.PackageId);
@@ -79,8 +89,11 @@ namespace BootstrapperApplication
         private void OnDetectComplete(object sender, DetectCompleteEventArgs e)
         {
             if (e.Status < 0)
+            {
+                FinalResult = e.Status;
                 State = BurnInstallationState.Failed;
-            else if (BundleInfo.Packages.Any(p => p.CurrentState == PackageState.Present))
+            }
+            else if (_installed)
                 State = BurnInstallationState.Present;
             else
                 State = BurnInstallationState.NotPresent;

@@ -132,6 +132,28 @@ namespace BootstrapperApplication
             OnPropertyChanged("Message");
             OnPropertyChanged("Progress");
             _model.BootstrapperApplication.Dispatcher.BeginInvoke(new Action(CommandManager.InvalidateRequerySuggested));
+            if (e.PropertyName == "State" && _model.BootstrapperApplication.Command.Display == Display.Passive)
+                RunPassive();
+        }
+
+        /// <summary>
+        /// A passive run waits for no click: once detect is done it plans the command's action, and
+        /// once the apply ends, or anything fails, the run ends with the model's exit code.
+        /// </summary>
+        private void RunPassive()
+        {
+            var action = _model.BootstrapperApplication.Command.Action;
+            switch (_model.State)
+            {
+                case BurnInstallationState.Present:
+                case BurnInstallationState.NotPresent:
+                    Plan(action == LaunchAction.Uninstall ? InstallationMode.Uninstall : action == LaunchAction.Repair ? InstallationMode.Repair : InstallationMode.Install, action);
+                    break;
+                case BurnInstallationState.Applied:
+                case BurnInstallationState.Failed:
+                    _model.BootstrapperApplication.Dispatcher.InvokeShutdown();
+                    break;
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
@@ -12,6 +13,7 @@ namespace Example
     class ExampleEngine : IBootstrapperEngine
     {
         private readonly BlockingCollection<Action> _messages = new BlockingCollection<Action>();
+        private readonly ConcurrentDictionary<string, string> _variables = new ConcurrentDictionary<string, string>();
         private int _exitCode;
 
         public IBootstrapperApplication Application { get; set; }
@@ -70,6 +72,13 @@ namespace Example
         {
         }
 
+        public void SetVariableString(string wzVariable, IntPtr wzValue)
+        {
+            var value = Marshal.PtrToStringUni(wzValue);
+            _variables[wzVariable] = value;
+            Console.WriteLine("engine: set " + wzVariable + "=" + value);
+        }
+
         public int Elevate(IntPtr hwndParent) { throw new NotImplementedException(); }
         public int EscapeString(string wzIn, StringBuilder wzOut, ref int pcchOut) { throw new NotImplementedException(); }
         public void EvaluateCondition(string wzCondition, out bool pf) { throw new NotImplementedException(); }
@@ -85,7 +94,6 @@ namespace Example
         public void SetLocalSource(string wzPackageOrContainerId, string wzPayloadId, string wzPath) { throw new NotImplementedException(); }
         public void SetUpdate(string wzLocalSource, string wzDownloadSource, long qwValue, UpdateHashType hashType, byte[] rgbHash, int cbHash) { throw new NotImplementedException(); }
         public void SetVariableNumeric(string wzVariable, long llValue) { throw new NotImplementedException(); }
-        public void SetVariableString(string wzVariable, IntPtr wzValue) { throw new NotImplementedException(); }
         public void SetVariableVersion(string wzVariable, long qwValue) { throw new NotImplementedException(); }
     }
 }

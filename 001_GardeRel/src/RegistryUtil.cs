@@ -193,9 +193,9 @@ public class RegistryUtil
             RegistryKey WorkAreaKey = Registry.LocalMachine.OpenSubKey(APath);
             if (WorkAreaKey != null)
             {
-                // The cast throws for values that are not strings, and the catch turns that into
-                // the default.
-                string TempValue = (string)WorkAreaKey.GetValue(AKey);
+                // Values that are not strings are returned as they are; the string overload turns
+                // them into the default.
+                object TempValue = WorkAreaKey.GetValue(AKey);
                 if (TempValue != null)
                     RetValue = TempValue;
                 WorkAreaKey.Close();

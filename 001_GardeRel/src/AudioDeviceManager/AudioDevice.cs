@@ -1592,8 +1592,12 @@ namespace AudioDeviceManager
         {
             // The handler is queued to the WPF dispatcher at DataBind priority so bindings update
             // on the UI thread. Only the Multimedia role and this device's data flow count, and
-            // any other ID clears IsDefault.
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new System.Action(() =>
+            // any other ID clears IsDefault. When Application.Current is null, for example during
+            // shutdown, the change is dropped.
+            Application aCurrent = Application.Current;
+            if (aCurrent == null)
+                return;
+            aCurrent.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new System.Action(() =>
             {
 
                 if (role == Role.Multimedia && flow == _dataFlow)
@@ -1652,15 +1656,22 @@ namespace AudioDeviceManager
         //IAudioSessionNotification
         public int OnSessionCreated(AudioSessionControl session)
         {
-            // A null session is ignored. The method always returns 0.
+            // A null session is ignored. The method always returns 0. The lists are read on the
+            // UI thread, so the session is added there; when Application.Current is null, it is
+            // dropped.
             if (session == null)
                 return 0;
-            
-            if (_sessionControlList != null)
-                _sessionControlList.Add(session);
+            Application aCurrent = Application.Current;
+            if (aCurrent == null)
+                return 0;
+            aCurrent.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new System.Action(() =>
+            {
+                if (_sessionControlList != null)
+                    _sessionControlList.Add(session);
 
-            if (_localAudioMeterList != null)
-                _localAudioMeterList.Add(session.AudioMeterInformation);
+                if (_localAudioMeterList != null)
+                    _localAudioMeterList.Add(session.AudioMeterInformation);
+            }));
 
             return 0;
         }

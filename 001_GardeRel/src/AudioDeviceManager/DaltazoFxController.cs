@@ -108,6 +108,7 @@ namespace AudioDeviceManager
         {
             get
             {
+                if (!IsValid) return false;
                 // Only built-in microphones read beam forming; other types read as off.
                 if (_device.NahimicType == EAudioDeviceType.InternalMicrophone)
                 {
@@ -117,11 +118,12 @@ namespace AudioDeviceManager
             }
             set
             {
+                if (!IsValid) return;
                 if (_device.NahimicType == EAudioDeviceType.InternalMicrophone)
                 {
                     SetBoolPropertyValue(_device.ID, true, _beamFormingPropKey, value);
                 }
-                // Raised even when the write was skipped for a non-built-in microphone.
+                // Raised even when the write was skipped for a valid microphone not built in.
                 NotifyPropertyChanged("BeamFormingState");
             }
         }

@@ -175,7 +175,7 @@ namespace GardeRel
 
             // The innermost exception's HRESULT is compared. If the service pipe is unavailable,
             // the control is reinitialized and the count read once more, and a second failure
-            // propagates. Any other failure leaves profilecount at 0 and no profile is reset.
+            // propagates. Any other failure propagates too.
             try 
 	        {
                 NahimicSettingsControl.s_NahimicSettings.GetProfileCount(out profilecount);
@@ -190,6 +190,10 @@ namespace GardeRel
                 {
                     NahimicSettingsControl.s_NahimicSettings.InitNahimicSettingsControl();
                     NahimicSettingsControl.s_NahimicSettings.GetProfileCount(out profilecount);
+                }
+                else
+                {
+                    throw;
                 }
 	        }
                  

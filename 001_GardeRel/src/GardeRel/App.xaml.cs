@@ -164,6 +164,7 @@ namespace GardeRel
                 System.Diagnostics.Process cmd = new System.Diagnostics.Process();
                 cmd.StartInfo.FileName = file;
                 cmd.Start();
+                cmd.Dispose();
             }
             else
             {

@@ -69,9 +69,9 @@ namespace GardeRel
             //use a lock for read/writing file
             lock (mutex)
             {
+                XmlTextReader reader = null;
                 try
                 {
-                    XmlTextReader reader;
                     reader = new XmlTextReader(settingsFilePath);
                     // No external DTDs or entities are fetched while reading.
                     reader.XmlResolver = null;
@@ -86,10 +86,15 @@ namespace GardeRel
                             break;
                         }
                     }
-                    reader.Close();
                 }
                 catch (Exception)
                 { }
+                finally
+                {
+                    // Closed on every path, so a malformed file leaves no handle open.
+                    if (reader != null)
+                        reader.Close();
+                }
                 return result;
             }
         }
@@ -103,9 +108,9 @@ namespace GardeRel
             //use a lock for read/writing file
             lock (mutex)
             {
+                XmlTextReader reader = null;
                 try
                 {
-                    XmlTextReader reader;
                     reader = new XmlTextReader(settingsFilePath);
                     reader.XmlResolver = null;
                     while (reader.Read())
@@ -117,10 +122,15 @@ namespace GardeRel
                             break;
                         }
                     }
-                    reader.Close();
                 }
                 catch (Exception)
                 { }
+                finally
+                {
+                    // Closed on every path, so a malformed file leaves no handle open.
+                    if (reader != null)
+                        reader.Close();
+                }
                 return result;
             }
         }

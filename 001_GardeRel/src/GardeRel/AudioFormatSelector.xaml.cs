@@ -549,6 +549,9 @@ namespace GardeRel
                 catch
                 {
                     Console.WriteLine("Cannot set the audio format " + waveFormatExtensible);
+                    // Once the handler has read the device's format back, the lists select it
+                    // again instead of the rejected one.
+                    Dispatcher.BeginInvoke(new Action(UpdateFormat));
                 }
             }
 

@@ -181,6 +181,7 @@ namespace GardeRel
                 if (_mmDeviceEnumerator != null)
                 {
                     _mmDeviceEnumerator.UnregisterEndpointNotificationCallback(this);
+                    _mmDeviceEnumerator.Dispose();
                 }
 
                 CleanDefaultDevice();

@@ -27,13 +27,14 @@ namespace GardeRel
         }
 
         /// <summary>
-        /// Runs whenever MMDeviceID is set. A null ID disables every slider. A non-null ID only
-        /// creates and subscribes a device; sliders are enabled later, when a MixerFormat change
-        /// arrives.
+        /// Runs whenever MMDeviceID is set. The previous device is released first. A null ID
+        /// disables every slider. A non-null ID only creates and subscribes a device; sliders are
+        /// enabled later, when a MixerFormat change arrives.
         /// </summary>
         private static void OnMMDeviceIdPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var channelmixer = (ChannelMixer)d;
+            channelmixer.CleanDefaultDevice();
             channelmixer.m_MMDeviceID = channelmixer.MMDeviceID;
             if (channelmixer.m_MMDeviceID != null)
             {
@@ -66,11 +67,25 @@ namespace GardeRel
         }
 
         /// <summary>
-        /// Once the control is loaded, it builds an AudioDevice for the current MMDeviceID and
-        /// subscribes to it. Nothing happens if the ID is null.
+        /// Unsubscribes and disposes the device built for the previous ID or load, so it no
+        /// longer updates these sliders.
+        /// </summary>
+        private void CleanDefaultDevice()
+        {
+            if (this._currentAudioDevice != null)
+            {
+                this._currentAudioDevice.PropertyChanged -= _currentAudioDevice_PropertyChanged;
+                this._currentAudioDevice.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Once the control is loaded, it replaces the device with one for the current MMDeviceID
+        /// and subscribes to it. Nothing is built if the ID is null.
         /// </summary>
         private void ChannelMixer_Loaded(object sender, RoutedEventArgs e)
         {
+            CleanDefaultDevice();
             this.m_MMDeviceID = MMDeviceID;
             if (this.m_MMDeviceID != null)
             {

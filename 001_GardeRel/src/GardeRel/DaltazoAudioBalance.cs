@@ -37,8 +37,8 @@ namespace GardeRel
 
         
         /// <summary>
-        /// Setting MMDeviceID binds the control to a new device object and subscribes to its volume
-        /// notifications. A null ID leaves everything as it was.
+        /// Setting MMDeviceID releases the previous device object, binds the control to a new one
+        /// and subscribes to its volume notifications. A null ID leaves everything as it was.
         /// </summary>
         private static void OnMMDeviceIdPropertyChanged(DependencyObject d, System.Windows.DependencyPropertyChangedEventArgs e)
         {
@@ -48,11 +48,25 @@ namespace GardeRel
 
             if (currentSlider.m_MMDeviceID != null)
             {
+                currentSlider.ReleaseDevice();
                 currentSlider._currentAudioDevice = new AudioDeviceManager.AudioDevice(currentSlider.m_MMDeviceID);
 
                 currentSlider.SliderInit();
 
                 currentSlider._currentAudioDevice.GetMMDevice().AudioEndpointVolume.OnVolumeNotification += currentSlider._currentAudioDevice_VolumeChanged;
+            }
+        }
+
+        /// <summary>
+        /// Unsubscribes and disposes the device object of the previous setup, so it no longer
+        /// moves this slider.
+        /// </summary>
+        private void ReleaseDevice()
+        {
+            if (_currentAudioDevice != null)
+            {
+                _currentAudioDevice.GetMMDevice().AudioEndpointVolume.OnVolumeNotification -= _currentAudioDevice_VolumeChanged;
+                _currentAudioDevice.Dispose();
             }
         }
 
@@ -156,12 +170,12 @@ namespace GardeRel
         }
 
         /// <summary>
-        /// Writes to the device only for changes from the user or a binding. Values set from device
-        /// notifications are held back by isUpdating.
+        /// Writes to the device only for changes from the user or a binding, once a device is set.
+        /// Values set from device notifications are held back by isUpdating.
         /// </summary>
         void DaltazoAudioBalance_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (!isUpdating)
+            if (!isUpdating && _LeftChannel != null)
             {
                 CalculateVolumesFromBalanceValue();
             }
@@ -176,6 +190,7 @@ namespace GardeRel
             m_MMDeviceID = MMDeviceID;
             if (m_MMDeviceID != null)
             {
+                ReleaseDevice();
                 _currentAudioDevice = new AudioDeviceManager.AudioDevice(m_MMDeviceID);
 
                 SliderInit();

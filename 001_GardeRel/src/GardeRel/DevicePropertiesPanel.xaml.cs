@@ -55,11 +55,16 @@ namespace GardeRel
         }
 
         /// <summary>
-        /// Both properties are cleared first. A null id leaves them null but still raises both
-        /// notifications.
+        /// The previous device is unsubscribed and disposed, and both properties are cleared
+        /// first. A null id leaves them null but still raises both notifications.
         /// </summary>
         void UpdateDevice(string deviceId)
         {
+            if (Device != null)
+            {
+                Device.PropertyChanged -= _currentAudioDevice_PropertyChanged;
+                Device.Dispose();
+            }
             Device = null;
             RtkFxController = null;
             m_MMDeviceID = deviceId;

@@ -462,12 +462,14 @@ namespace GardeRel
                     UpdateCurrentPresetFromSettings(CurrentEqPreset);
                     UpdateButtons();
 
-                    // Only when the result is Custom is the changed value mirrored into this
-                    // profile's custom preset, so selecting Custom later restores the edits.
+                    // Only when the result is Custom are the profile's values mirrored into this
+                    // profile's custom preset, all of them, so selecting Custom later restores the
+                    // edits together with the values a factory preset had set.
                     if (CurrentEqPreset != EEqPresetType.Custom)
                         return;
 
-                    UpdateCustomEQPresetSetting(eSetting);
+                    foreach (ENahimicSetting setting in Settings)
+                        UpdateCustomEQPresetSetting(setting);
                 }));
         }
 

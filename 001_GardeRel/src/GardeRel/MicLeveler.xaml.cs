@@ -30,7 +30,7 @@ namespace GardeRel
             InitializeComponent();
         }
 
-        static System.Timers.Timer _Timer;
+        System.Timers.Timer _Timer;
 
         /// <summary>
         /// The progress bar takes the slider's range, so meter values and gain share one scale.
@@ -66,6 +66,7 @@ namespace GardeRel
             PART_Slider.ValueChanged -= PART_Slider_ValueChanged;
             PART_Slider.Loaded -= PART_Slider_Loaded;
             _Timer.Elapsed -= OnTimedEvent;
+            _Timer.Dispose();
         }
 
         public List<AudioMeterInformation> AudioMeterInformations

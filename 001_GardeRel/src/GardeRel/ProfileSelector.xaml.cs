@@ -202,8 +202,8 @@ namespace GardeRel
         {
             var nsProfile = ApplicationCurrentProfile;
             // Fallback order: the profile the default application is using, then the saved gaming
-            // profile, then the saved multimedia profile, then the first configured name. If the
-            // configured list is empty, CurrentProfile keeps its old value.
+            // profile, then the saved multimedia profile, then the first configured name that
+            // names a profile. If the configured list is empty, CurrentProfile keeps its old value.
             if (ContainsProfile(nsProfile.Name))
             {
                 CurrentProfile = nsProfile;
@@ -218,7 +218,7 @@ namespace GardeRel
             }
             else if (_profileNames.Count > 0)
             {
-                CurrentProfile = FindProfile(_profileNames[0]);
+                CurrentProfile = _profileNames.Select(FindProfile).FirstOrDefault(profile => profile != null);
             }
         }
 

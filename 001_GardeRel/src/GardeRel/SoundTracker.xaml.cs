@@ -106,7 +106,10 @@ namespace GardeRel
             // Unregistering stops device callbacks from reaching this control after it is
             // unloaded.
             if (_mmDeviceEnumerator != null)
+            {
                 _mmDeviceEnumerator.UnregisterEndpointNotificationCallback(this);
+                _mmDeviceEnumerator.Dispose();
+            }
 
             CleanDefaultDevice();
             StopSoundTrackerDisplayUpdate();

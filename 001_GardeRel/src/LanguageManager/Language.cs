@@ -189,7 +189,7 @@ namespace LanguageManager
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj != null)
+            if (obj is Language)
             {
                 return ELang == ((Language)obj).ELang;
             }

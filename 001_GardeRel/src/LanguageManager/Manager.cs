@@ -31,6 +31,7 @@ namespace LanguageManager
         private ILanguageManager languageManagerCOM;
         private bool isInitialized;
         private LocalizationResourceType locType;
+        private ResourceDictionary languageDictionary;
 
         /// <summary>
         /// Creates an instance of the Manager objects configured to use the "Localization.xx-xx.Xaml" resource files 
@@ -101,12 +102,14 @@ namespace LanguageManager
         #region Implement ILanguageNotificationClient
 
         /// <summary>
-        /// Each change merges one more dictionary on top. Earlier ones stay, and the newest wins
-        /// for the keys it defines.
+        /// Each change takes the previous language's dictionary out and merges the new one over the
+        /// English base, so a key the new language lacks resolves to the English text.
         /// </summary>
         public void LanguageChanged(ENhLanguage eLanguage)
         {
-            LoadResources(resources, eLanguage);
+            resources.MergedDictionaries.Remove(languageDictionary);
+            if (eLanguage != ENhLanguage.enhnl_ENGLISH)
+                LoadResources(resources, eLanguage);
 
             if (LanguageChangedEvent != null)
                 LanguageChangedEvent(this, new EventArgs());
@@ -144,6 +147,8 @@ namespace LanguageManager
                 dict.Source = uri;
                 Debug.Assert(dict != null);
                 destResources.MergedDictionaries.Add(dict);
+                if (eLang != ENhLanguage.enhnl_ENGLISH)
+                    languageDictionary = dict;
 
             }
             catch (Exception exc)

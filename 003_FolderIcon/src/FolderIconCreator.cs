@@ -35,13 +35,12 @@ namespace FolderIcon
         public bool Create(string iconFilePath)
         {
             // The ini file is written before its attributes are set, because GetAttributes needs
-            // the file to exist.
+            // the file to exist. A step that fails ends Create with false.
             if (CreateFolder(FolderPath))
             {
-                CreateDesktopInitFile(FolderPath, iconFilePath);
-                SetInitFileAttributes(FolderPath);
-                SetFolderAttributes(FolderPath);
-                return true;
+                return CreateDesktopInitFile(FolderPath, iconFilePath)
+                    && SetInitFileAttributes(FolderPath)
+                    && SetFolderAttributes(FolderPath);
             }
             return false;
         }
@@ -50,10 +49,9 @@ namespace FolderIcon
         {
             if (CreateFolder(FolderPath))
             {
-                CreateDesktopInitFile(FolderPath, iconFilePath, true, iconIndex);
-                SetInitFileAttributes(FolderPath);
-                SetFolderAttributes(FolderPath);
-                return true;
+                return CreateDesktopInitFile(FolderPath, iconFilePath, true, iconIndex)
+                    && SetInitFileAttributes(FolderPath)
+                    && SetFolderAttributes(FolderPath);
             }
             return false;
         }

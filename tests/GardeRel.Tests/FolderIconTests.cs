@@ -31,5 +31,25 @@ namespace GardeRel.Tests
                 Directory.Delete(root, true);
             }
         }
+
+        [Fact]
+        public void CreateWithAMissingIconFileFailsAndWritesNoDesktopIni()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(root);
+            try
+            {
+                string missingIcon = Path.Combine(root, "missing.ico");
+                string folder = Path.Combine(root, "Docs");
+
+                Assert.False(new FolderIconCreator(folder).Create(missingIcon));
+                Assert.False(new FolderIconCreator(folder).Create(missingIcon, 3));
+                Assert.False(File.Exists(Path.Combine(folder, "desktop.ini")));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
     }
 }

@@ -18,6 +18,7 @@ namespace BootstrapperApplication
         private Application _application;
         private int _silentResult;
         private Model _model;
+        private Mutex _setupMutex;
         public Dispatcher Dispatcher { get; private set; }
         /// <summary>
         /// Any display mode other than Full or Passive counts as silent, so those modes take the
@@ -42,7 +43,7 @@ namespace BootstrapperApplication
 
         /// <summary>
         /// Both paths block in Dispatcher.Run until something calls InvokeShutdown, then hand an
-        /// exit code to Engine.Quit.
+        /// exit code to Engine.Quit. A second UI instance quits at once.
         /// </summary>
         protected override void Run()
         {
@@ -50,11 +51,15 @@ namespace BootstrapperApplication
             if (!RunningSilent)
             {
                 var isnew = false;
-                // Only UI runs take this named mutex. A second UI instance asks the engine to quit
-                // with 0, while silent runs can start beside an open window.
-                var m = new Mutex(true, "Bribero_SetupMutex", out isnew);
+                // Only UI runs take this named mutex, held in a field for the whole run. A second UI
+                // instance asks the engine to quit with 0 and returns, while silent runs can start
+                // beside an open window.
+                _setupMutex = new Mutex(true, "Bribero_SetupMutex", out isnew);
                 if (!isnew)
+                {
                     Engine.Quit(0);
+                    return;
+                }
             }
 
             foreach (var arg in args)
@@ -133,13 +138,15 @@ namespace BootstrapperApplication
             var exitcode = 0;
             try
             {
-                var process = new System.Diagnostics.Process();
-                process.StartInfo.FileName = filename;
-                process.StartInfo.Arguments = arguments;
-                process.Start();
-                process.WaitForExit();
-                exitcode = process.ExitCode;
-                process.Close();
+                using (var process = new System.Diagnostics.Process())
+                {
+                    process.StartInfo.FileName = filename;
+                    process.StartInfo.Arguments = arguments;
+                    process.Start();
+                    process.WaitForExit();
+                    exitcode = process.ExitCode;
+                    process.Close();
+                }
             }
             catch (System.Exception)
             {
@@ -268,7 +275,8 @@ namespace BootstrapperApplication
                 {
                     var args = Environment.GetCommandLineArgs();
                     var exe = args[0];
-                    var param = string.Join(" ", args.Skip(1));
+                    // An argument with a space, such as a log file path, is quoted again.
+                    var param = string.Join(" ", args.Skip(1).Select(a => a.Contains(" ") ? "\"" + a + "\"" : a));
                     System.Diagnostics.Process.Start(exe, param);
                 }
             }
@@ -299,17 +307,17 @@ namespace BootstrapperApplication
         /// <summary>
         /// Returns the first file in this assembly's folder whose name starts with the language
         /// part, whatever its extension, then en-us.rtf, else null. For example, "de-DE" searches
-        /// "de*".
+        /// "de*", a neutral "de" too; the invariant culture searches nothing.
         /// </summary>
         public string GetEulaPath()
         {
             var ci = System.Globalization.CultureInfo.CurrentUICulture.ToString();
             var path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(BootstrapperApplication).Assembly.Location), ci + ".rtf");
 
-            string partialCi = ci.Substring(0, ci.LastIndexOf("-")) + "*";
+            string partialCi = (ci.Contains("-") ? ci.Substring(0, ci.LastIndexOf("-")) : ci) + "*";
 
             var d = new System.IO.DirectoryInfo(System.IO.Path.GetDirectoryName(typeof(BootstrapperApplication).Assembly.Location));
-            var files = d.GetFiles(partialCi);
+            var files = ci.Length > 0 ? d.GetFiles(partialCi) : new System.IO.FileInfo[0];
             foreach (var fileInfo in files)
             {
                 var p = fileInfo.FullName;

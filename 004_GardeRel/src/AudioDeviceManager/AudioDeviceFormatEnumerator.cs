@@ -326,8 +326,8 @@ namespace AudioDeviceManager
         }
 
         /// <summary>
-        /// Copies channel, rate and bit fields into the interop structure and derives the block
-        /// size and byte rate from them.
+        /// Copies channel, rate, bit and sample type fields into the interop structure and derives
+        /// the block size and byte rate from them.
         /// </summary>
         public static WAVEFORMATEXTENSIBLE ConvertWaveFormatExtensible(WaveFormatExtensible format)
         {
@@ -353,7 +353,7 @@ namespace AudioDeviceManager
             structure.nAvgBytesPerSec = (uint)(structure.nSamplesPerSec * structure.nBlockAlign);
             structure.wFormatTag = (UInt16)WaveFormatEncoding.Extensible;
 
-            Guid subFormat = AudioMediaSubtypes.MEDIASUBTYPE_PCM;
+            Guid subFormat = format.SubFormat;
             structure.SubFormat = subFormat;
 
             return structure;

@@ -149,10 +149,13 @@ namespace GardeRel {
                     }
 
                     // Each factory profile is moved from the working list into the result, so once
-                    // the loop ends the working list holds only custom profiles.
+                    // the loop ends the working list holds only custom profiles. A factory profile
+                    // the engine does not report is skipped.
                     foreach (Guid profileGuid in FactoryAudioProfileOrder)
                     {
                         var audioProfile = GetAudioProfile(profileGuid, listAudioProfile);
+                        if (audioProfile == null)
+                            continue;
                         listAudioProfile.Remove(audioProfile);
                         _applicationProfiles.Add(audioProfile);
                     }

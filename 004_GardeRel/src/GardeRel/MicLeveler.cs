@@ -23,10 +23,10 @@ namespace GardeRel {
             DependencyProperty.Register("AudioMeterInformations", typeof(List<NAudio.CoreAudioApi.AudioMeterInformation>), typeof(MicLeveler));
 
         /// <summary>
-        /// Static, so all MicLeveler instances share this one field; every Loaded puts a new timer
-        /// in it.
+        /// Each MicLeveler has its own; every Loaded puts a new timer in it and Unloaded disposes
+        /// it.
         /// </summary>
-        private static System.Timers.Timer _Timer;
+        private System.Timers.Timer _Timer;
 
         public MicLeveler()
         {
@@ -39,6 +39,8 @@ namespace GardeRel {
 
             PART_BlockedVuMeter.AudioMeterInformations = this.AudioMeterInformations;
             PART_PassedVuMeter.AudioMeterInformations = this.AudioMeterInformations;
+            // OnApplyTemplate may have subscribed already; Unloaded removes one subscription.
+            PART_Slider.ValueChanged -= this.PART_Slider_ValueChanged;
             PART_Slider.ValueChanged += this.PART_Slider_ValueChanged;
             PART_Slider.Loaded += this.PART_Slider_Loaded;
             // The progress bar shares the slider's range so that a level value and a slider
@@ -62,8 +64,10 @@ namespace GardeRel {
         {
             PART_Slider.ValueChanged -= this.PART_Slider_ValueChanged;
             PART_Slider.Loaded -= this.PART_Slider_Loaded;
-            // Detaching the handler stops ticks from updating this control.
+            // Detaching the handler stops ticks from updating this control; the timer is
+            // disposed, and the next Loaded starts a new one.
             _Timer.Elapsed -= OnTimedEvent;
+            _Timer.Dispose();
         }
 
         public List<NAudio.CoreAudioApi.AudioMeterInformation> AudioMeterInformations

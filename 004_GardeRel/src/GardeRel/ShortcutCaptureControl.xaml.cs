@@ -626,7 +626,7 @@ namespace GardeRel
         }
 
         /// <summary>
-        /// Only the flag is cleared here. The displayed text is not refreshed in this callback.
+        /// A control with a capture in progress shows the stored key again and clears the flag.
         /// </summary>
         public void OnShortcutCaptureCancelled()
         {
@@ -635,6 +635,10 @@ namespace GardeRel
                 {
                     if (IsShortcutCapturing)
                     {
+                        uint key = GetShorcutValue();
+                        _keyboardshortcut = UIntToKeyboardShortcut(key);
+                        KeyboardShortcut = UIntToKeyboardShortcut(key);
+
                         IsShortcutCapturing = false;
                     }
                 })

@@ -51,9 +51,13 @@ namespace GardeRel
                         return _stringToPosition[name];
                     }
                 }
+                else
+                {
+                    // An unchecked button leaves the position to the button checked in its place.
+                    return Binding.DoNothing;
+                }
             }
-            // Any unchecked button, non-bool value or unknown name maps back to Custom. So
-            // unchecking one button writes Custom.
+            // A non-bool value or unknown name maps back to Custom.
             return SoundTrackerPosition.Custom;
         }
     }

@@ -231,11 +231,12 @@ namespace LanguageManager
 
         /// <summary>
         /// Equality is by enum value only, so a Language built fresh for the current language
-        /// matches the list item holding the same value. Any non-null object is cast to Language.
+        /// matches the list item holding the same value. Any object that is not a Language is not
+        /// equal.
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj != null)
+            if (obj is Language)
             {
                 Language l2 = (Language)obj;
                 return this.ELang == l2.ELang;

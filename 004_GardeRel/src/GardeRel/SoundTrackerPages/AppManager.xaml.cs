@@ -34,10 +34,11 @@ namespace GardeRel.SoundTrackerPages
                 _timer = new Timer();
                 _timer.Elapsed += OnAppListControllerTimedEvent;
                 // Retries the connection every 5000 ms until InitializeAppListController succeeds
-                // and turns it off. It is created once, so repeated Loaded events reuse it.
+                // and turns it off. It is created once, so repeated Loaded events reuse it and
+                // turn it on again after Unloaded turned it off.
                 _timer.Interval = 5000;
-                _timer.Enabled = true;
             }
+            _timer.Enabled = true;
             InitializeAppListController();
         }
 
@@ -134,12 +135,14 @@ namespace GardeRel.SoundTrackerPages
             foreach (var item in installed)
             {
                 // User applications take precedence: an installed entry is dropped when its
-                // uninstall id or display name already came from the service, and only certified
-                // ones are kept. A failed lookup gives "Error", which is non-empty and so enters
-                // the sets too.
+                // uninstall id or display name already came from the service or from an earlier
+                // view, and only certified ones are kept. A failed lookup gives "Error", which is
+                // non-empty and so enters the sets too.
                 if (!uninstallIdSet.Contains(item.UninstallId) && !displayNameSet.Contains(item.DisplayName) && IsCompatibleApplication(item.UninstallId))
                 {
                     result.Add(item);
+                    uninstallIdSet.Add(item.UninstallId);
+                    displayNameSet.Add(item.DisplayName);
                 }
             }
 
@@ -281,7 +284,7 @@ namespace GardeRel.SoundTrackerPages
         #region Attributes
         private const string registryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
         
-        private ObservableCollection<AppData> _appList;
+        private ObservableCollection<AppData> _appList = new ObservableCollection<AppData>();
         public ObservableCollection<AppData> AppList
         {
             get 

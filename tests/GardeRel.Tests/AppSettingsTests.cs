@@ -30,5 +30,26 @@ namespace GardeRel.Tests
                 File.Delete(SettingsFile);
             }
         }
+
+        [Fact]
+        public void AssigningNullClearsAStringSetting()
+        {
+            File.Delete(SettingsFile);
+            try
+            {
+                AppSettings.SavedMultimediaProfile = "9a1c2d3e-0000-4000-8000-00000000abcd";
+                AppSettings.SavedMultimediaProfile = null;
+
+                Assert.Null(AppSettings.SavedMultimediaProfile);
+
+                AppSettings.SavedGamingProfile = null;
+
+                Assert.Null(AppSettings.SavedGamingProfile);
+            }
+            finally
+            {
+                File.Delete(SettingsFile);
+            }
+        }
     }
 }

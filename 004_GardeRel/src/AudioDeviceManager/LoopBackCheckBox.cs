@@ -103,8 +103,9 @@ namespace AudioDeviceManager
             _sDevManager.GetCaptureLoopbackState(MMCaptureDeviceId, out PrevState);
             if (PrevState)
             {
-                // Cleared so that ReleaseOnExit does not switch off a device that is already off.
-                DeviceId = string.Empty;
+                // Cleared when it names this device, so that ReleaseOnExit does not switch off a
+                // device that is already off, yet still switches off another one left on.
+                if (DeviceId == MMCaptureDeviceId) { DeviceId = string.Empty; }
                 _sDevManager.SetCaptureLoopbackState(MMCaptureDeviceId, false);
             }           
         }
@@ -160,6 +161,7 @@ namespace AudioDeviceManager
                 // outlives the control.
                 m_deviceEnum.UnregisterEndpointNotificationCallback(m_deviceLoopBackNotification);
                 m_deviceLoopBackNotification = null;
+                m_deviceEnum.Dispose();
                 m_deviceEnum = null;
             }
         }

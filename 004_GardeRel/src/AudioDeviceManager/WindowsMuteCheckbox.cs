@@ -118,6 +118,9 @@ namespace AudioDeviceManager
 
             m_deviceEnum.UnregisterEndpointNotificationCallback(m_deviceNotification);
             m_deviceNotification = null;
+            // Loaded creates a new enumerator.
+            m_deviceEnum.Dispose();
+            m_deviceEnum = null;
 
             _loaded = false;
         }
@@ -176,6 +179,7 @@ namespace AudioDeviceManager
                     {
                         m_MMDeviceVolume.OnVolumeNotification -= Update;
                         m_MMDeviceVolume.Dispose();
+                        m_MMDeviceVolume = null;
                     }
 
                     // At most two attempts. A throw while reading the mute state or subscribing
@@ -201,6 +205,18 @@ namespace AudioDeviceManager
                             }
                         }
                     } while ((tryCount > 0) && !IsEnabled);
+                }
+                else
+                {
+                    // Without a device the old one's notifications stop and the control is
+                    // disabled, since a click could not reach any device.
+                    if (m_MMDeviceVolume != null)
+                    {
+                        m_MMDeviceVolume.OnVolumeNotification -= Update;
+                        m_MMDeviceVolume.Dispose();
+                        m_MMDeviceVolume = null;
+                    }
+                    IsEnabled = false;
                 }
             }));
         }

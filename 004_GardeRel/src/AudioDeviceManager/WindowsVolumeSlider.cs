@@ -377,8 +377,8 @@ namespace AudioDeviceManager
             {
                 bool deviceHasChanged;
                 LoadMMDevice(out deviceHasChanged);
-                // When no device is found, the current volume object and its handler are left as
-                // they are.
+                // When no device is found, the current volume object is released and the control
+                // disabled, as the mute checkbox does.
                 if (m_MMDevice != null)
                 {
 
@@ -394,6 +394,7 @@ namespace AudioDeviceManager
                         else
                             this.m_MMDeviceVolume.OnVolumeNotification -= UpdateMasterVolume;
                         m_MMDeviceVolume.Dispose();
+                        m_MMDeviceVolume = null;
                     }
                     // At most two tries. An exception while wiring the new device marks the
                     // control disabled, which triggers the second try.
@@ -427,6 +428,17 @@ namespace AudioDeviceManager
                             }
                         }
                     } while (nInitAttempt > 0 && !IsEnabled);
+                }
+                else
+                {
+                    if (m_MMDeviceVolume != null)
+                    {
+                        // Removing a handler that was never attached does nothing.
+                        this.m_MMDeviceVolume.OnVolumeNotification -= UpdateMasterVolume;
+                        m_MMDeviceVolume.Dispose();
+                        m_MMDeviceVolume = null;
+                    }
+                    IsEnabled = false;
                 }
             }));
         }

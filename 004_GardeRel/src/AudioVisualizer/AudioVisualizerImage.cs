@@ -11,7 +11,8 @@ namespace AudioVisualizer
     
     /// <summary>
     /// Image whose source is a D3DImage backed by a surface from the native component; once a
-    /// device ID is set, it is redrawn on every WPF frame.
+    /// device ID is set, it is redrawn on every WPF frame; an unload pauses the drawing until the
+    /// next load.
     /// </summary>
     public class AudioVisualizerImage : System.Windows.Controls.Image
     {
@@ -23,6 +24,10 @@ namespace AudioVisualizer
 
         private System.Windows.Interop.D3DImage m_d3DImage;
         private AudioVisualizerCOMDllLib.AudioVisualizerCOM m_AudioVisualizerCOM;
+        /// <summary>
+        /// Set while the current ID has a surface to draw on, so a reload starts drawing again.
+        /// </summary>
+        private bool m_isDrawing;
 
         public System.String MMDeviceID
         {
@@ -37,10 +42,19 @@ namespace AudioVisualizer
 
             string newMMDeviceID = (string)e.NewValue;
 
+            // Drawing for the previous ID stops, so a new ID never adds a second handler.
+            CompositionTarget.Rendering -= avi.CompositionTarget_Rendering;
+            avi.m_isDrawing = false;
+
             System.Console.WriteLine("MMDeviceID = [" + newMMDeviceID + "]");
             // The default null ID creates nothing and starts no drawing.
             if (newMMDeviceID != null)
             {
+                // The previous ID's native visualizer is released before it is replaced.
+                if (avi.m_AudioVisualizerCOM != null && System.Runtime.InteropServices.Marshal.IsComObject(avi.m_AudioVisualizerCOM))
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(avi.m_AudioVisualizerCOM);
+                }
                 avi.m_AudioVisualizerCOM = new AudioVisualizerCOMDllLib.AudioVisualizerCOMClass();
 
                 System.Console.WriteLine("MMDeviceID = [" + newMMDeviceID + "]");
@@ -74,6 +88,7 @@ namespace AudioVisualizer
                     avi.m_d3DImage.Unlock();
 
                     CompositionTarget.Rendering += avi.CompositionTarget_Rendering;
+                    avi.m_isDrawing = true;
                 }
             }
         }
@@ -83,11 +98,26 @@ namespace AudioVisualizer
             m_d3DImage = new System.Windows.Interop.D3DImage();
             this.Source = m_d3DImage;
             this.Loaded += d3dScene_Loaded;
+            this.Unloaded += d3dScene_Unloaded;
         }
 
         private void d3dScene_Loaded(object sender, RoutedEventArgs eventArgs)
         {
             System.Console.WriteLine("Loaded");
+            // Drawing that Unloaded stopped starts again, once.
+            CompositionTarget.Rendering -= CompositionTarget_Rendering;
+            if (m_isDrawing)
+            {
+                CompositionTarget.Rendering += CompositionTarget_Rendering;
+            }
+        }
+
+        /// <summary>
+        /// The static Rendering event would otherwise keep an unloaded control alive and drawing.
+        /// </summary>
+        private void d3dScene_Unloaded(object sender, RoutedEventArgs eventArgs)
+        {
+            CompositionTarget.Rendering -= CompositionTarget_Rendering;
         }
 
         private void InvalidateD3DImage()

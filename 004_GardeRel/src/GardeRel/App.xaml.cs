@@ -48,11 +48,12 @@ namespace GardeRel
                 ShowMic = true;
             }
 
-            // Shutdown() only queues the exit, so the rest of this method still runs on a second
-            // instance.
+            // Shutdown() only queues the exit, so a second instance returns at once and sets up
+            // nothing more.
             if (IsAlreadyRunning())
             {
                 Shutdown();
+                return;
             }
 
             // Sets a default of 20 frames per second for every animation that sets no rate of its
@@ -173,15 +174,17 @@ namespace GardeRel
             // shows with no path.
             if (File.Exists(ExternalUIPath))
             {
-                Process Proc = new Process
+                // Disposing releases this process's handle; the launched program keeps running.
+                using (Process Proc = new Process
                 {
                     StartInfo =
                     {
                         FileName = ExternalUIPath
                     }
-                };
-
-                Proc.Start();
+                })
+                {
+                    Proc.Start();
+                }
             }
             else
             {

@@ -127,7 +127,7 @@ namespace GardeRel
             // Serializes reads and writes within this process only.
             lock (mutex)
             {
-                XmlTextReader reader;
+                XmlTextReader reader = null;
                 try
                 {
                     reader = new XmlTextReader(settingsFilePath);
@@ -141,10 +141,14 @@ namespace GardeRel
                             break;
                         }
                     }
-                    reader.Close();
                 }
                 catch (Exception ex)
                 {
+                }
+                finally
+                {
+                    // Closed even when a malformed file throws partway, so the file is not held.
+                    if (reader != null) { reader.Close(); }
                 }
                 return value;
             }
@@ -176,7 +180,12 @@ namespace GardeRel
                 XmlNode root = doc.DocumentElement;
 
                 XmlNode node = root.SelectSingleNode(name);
-                if (node != null)
+                if (value == null)
+                {
+                    // Null clears the setting, so a read gives its default again.
+                    if (node != null) { root.RemoveChild(node); }
+                }
+                else if (node != null)
                 {
                     // The existing element must carry a Value attribute. A bool is stored as
                     // "True" or "False", which Parse reads back.

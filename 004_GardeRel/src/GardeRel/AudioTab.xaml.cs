@@ -178,6 +178,9 @@ namespace GardeRel
                 if (_mmDeviceEnumerator != null)
                 {
                     _mmDeviceEnumerator.UnregisterEndpointNotificationCallback(this);
+                    // Initialize creates a new one on the next load.
+                    _mmDeviceEnumerator.Dispose();
+                    _mmDeviceEnumerator = null;
                 }
 
                 PlayToggleButton.Stop();
@@ -291,6 +294,7 @@ namespace GardeRel
 			if (RenderDefaultDevice == null)
 			{
 				_isRenderDefaultDeviceSpdif = false;
+				NotifyPropertyChanged("ShowPopupWhenEncodedStreamOnSpdif");
 				return;
 			}
 

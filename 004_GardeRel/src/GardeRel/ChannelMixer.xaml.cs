@@ -284,7 +284,9 @@ namespace GardeRel
                 () =>
                 {
                     // The level is read when the dispatched callback runs, not when the event
-                    // fired, so the slider shows the device's value at that moment.
+                    // fired, so the slider shows the device's value at that moment. A device
+                    // cleared in between leaves the sliders as they are.
+                    if (_currentAudioDevice == null) { return; }
                     float value = 0;
                     double volume;
 

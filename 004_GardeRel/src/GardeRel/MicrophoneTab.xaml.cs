@@ -45,7 +45,7 @@ namespace GardeRel
                 UpdateCaptureDefaultDeviceCompatibleState();
                 UpdateCaptureDefaultDeviceUsbState();
                 // The rebuilt controller immediately receives the stored noise-suppression
-                // setting.
+                // setting, or off while the global switch is off.
                 UpdateRtkFxController();
             }
         }
@@ -139,21 +139,22 @@ namespace GardeRel
 
                 if (this.RtkFxController != null && this.RtkFxController.IsValid == true)
                 {
-                    this.RtkFxController.NoiseSuppressionState = AppSettings.RtkNoiseSuppressionState;
+                    this.RtkFxController.NoiseSuppressionState = AppSettings.RtkNoiseSuppressionState && this.GlobalOnOff.IsChecked == true;
                 }
 
                 this.NotifyPropertyChanged("RtkNoiseSuppressionState");
             }
         }
         /// <summary>
-        /// Does nothing without a valid controller; the stored setting stays as it is.
+        /// Does nothing without a valid controller; the stored setting stays as it is. While the
+        /// global switch is off, the controller's noise suppression stays off.
         /// </summary>
         private void SynchronizeRtkNoiseSuppressionState()
         {
             if (this.RtkFxController == null) { return; }
             if (this.RtkFxController.IsValid == false) { return; }
 
-            this.RtkFxController.NoiseSuppressionState = this.RtkNoiseSuppressionState;
+            this.RtkFxController.NoiseSuppressionState = this.RtkNoiseSuppressionState && this.GlobalOnOff.IsChecked == true;
         }
 
         private void GlobalOnOff_Checked(object sender, EventArgs e)
@@ -204,13 +205,26 @@ namespace GardeRel
         }
 
         /// <summary>
-        /// Runs on every Loaded, so each load creates a new enumerator and registers this control
-        /// for endpoint notifications again.
+        /// Runs on every Loaded. The enumerator is created and this control registered for endpoint
+        /// notifications on the first load only, and they stay for the control's life, so the
+        /// devices follow changes while the tab is unloaded.
         /// </summary>
         private void Initialize()
         {
-            this._mmDeviceEnumerator = new MMDeviceEnumerator();
-            this._mmDeviceEnumerator.RegisterEndpointNotificationCallback(this);
+            if (this._mmDeviceEnumerator == null)
+            {
+                this._mmDeviceEnumerator = new MMDeviceEnumerator();
+                this._mmDeviceEnumerator.RegisterEndpointNotificationCallback(this);
+            }
+
+            // Uninitialize unregisters the OpenMicro action, so each load registers it again; a
+            // load is the tab being opened.
+            if (this._isRegisteredAction == false)
+            {
+                ((App)App.Current).AnalyticsTracker.RegisterAction(Tracker.Action.OpenMicro, new string[1] { CaptureDefaultDevice != null ? CaptureDefaultDevice.NahimicType.ToString().ToLower() : "no device" }, false);
+                this._isRegisteredAction = true;
+            }
+            ((App)App.Current).AnalyticsTracker.SendAction(Tracker.Action.OpenMicro, -1);
 
             this._mouseCaptureManager = new MouseCaptureManager(this.DevicePropertiesSlideGrid);
             this._mouseCaptureManager.Exited += _mouseCaptureManager_Exited;
@@ -245,8 +259,8 @@ namespace GardeRel
             UpdateRenderDefaultDevice();
             IsAudioDevicesInit = true;
 
-            // The OpenMicro action is registered once, tagged with the lowercased device type or
-            // "no device".
+            // The OpenMicro action is registered here, tagged with the lowercased device type or
+            // "no device", and again by Initialize on a load after an unload.
             if (this._isRegisteredAction == false)
             {
                 ((App)App.Current).AnalyticsTracker.RegisterAction(Tracker.Action.OpenMicro, new string[1] { CaptureDefaultDevice != null ? CaptureDefaultDevice.NahimicType.ToString().ToLower() : "no device" }, false);
@@ -280,13 +294,13 @@ namespace GardeRel
         }
 
         /// <summary>
-        /// The capture client is stopped before the device reference is dropped.
+        /// The capture client is stopped and released before the device reference is dropped.
         /// </summary>
         private void CleanCaptureDefaultDevice()
         {
             if (this.CaptureDefaultDevice != null)
             {
-                if (this._CaptureClient != null) { this._CaptureClient.Stop(); }
+                if (this._CaptureClient != null) { this._CaptureClient.Stop(); this._CaptureClient.Dispose(); this._CaptureClient = null; }
                 this.CaptureDefaultDevice.PropertyChanged -= _CaptureDefaultDevice_PropertyChanged;
                 this.CaptureDefaultDevice = null;
             }
@@ -319,7 +333,11 @@ namespace GardeRel
             }
             catch
             {
+                // A client that failed to initialize or start is released, and the device's
+                // handler is detached before it is dropped.
+                if (this.CaptureDefaultDevice != null) { this.CaptureDefaultDevice.PropertyChanged -= _CaptureDefaultDevice_PropertyChanged; }
                 this.CaptureDefaultDevice = null;
+                if (this._CaptureClient != null) { this._CaptureClient.Dispose(); }
                 this._CaptureClient = null;
             }
         }

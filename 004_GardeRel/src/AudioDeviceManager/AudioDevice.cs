@@ -1826,7 +1826,11 @@ namespace AudioDeviceManager
         {
             // Default changes for other roles or for the other data flow are ignored. The
             // comparison runs on the UI dispatcher at DataBind priority, so IsDefault listeners
-            // are notified on that thread.
+            // are notified on that thread. It is dropped when there is no WPF Application.
+            if (Application.Current == null)
+            {
+                return;
+            }
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind,
        new Action(() =>
        {
@@ -1911,23 +1915,28 @@ namespace AudioDeviceManager
         /// <summary>
         /// Keeps the two lists parallel, with each new session adding both its control and its
         /// meter. The lists are null when Init found no session manager, and entries are never
-        /// removed.
+        /// removed. The session is added on the UI dispatcher, where the lists are read, and it is
+        /// dropped when there is no WPF Application.
         /// </summary>
         public int OnSessionCreated(AudioSessionControl session)
         {
-            if (session == null)
+            if (session == null || Application.Current == null)
             {
                 return 0;
             }
 
-            if (_sessionControlList != null)
-            {
-                _sessionControlList.Add(session);
-            }
-            if (_localAudioMeterList != null)
-            {
-                _localAudioMeterList.Add(session.AudioMeterInformation);
-            }
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind,
+              new Action(() =>
+              {
+                  if (_sessionControlList != null)
+                  {
+                      _sessionControlList.Add(session);
+                  }
+                  if (_localAudioMeterList != null)
+                  {
+                      _localAudioMeterList.Add(session.AudioMeterInformation);
+                  }
+              }));
 
             return 0;
         }

@@ -17,30 +17,36 @@ namespace Common
             string exeName;
             try
             {
-                process = Process.GetProcessById(processID);
-                exePath = process.MainModule.FileName;
-                exeName = Path.GetFileName(exePath);
-                return exeName;
+                using (process = Process.GetProcessById(processID))
+                {
+                    exePath = process.MainModule.FileName;
+                    exeName = Path.GetFileName(exePath);
+                    return exeName;
+                }
             }
 
             catch
             {
-                ManagementClass mgmtClass = new ManagementClass("Win32_Process");
-                ManagementObjectCollection mgmtClassInstances = mgmtClass.GetInstances();
-
-                foreach (ManagementObject mgmtObject in mgmtClassInstances)
+                using (ManagementClass mgmtClass = new ManagementClass("Win32_Process"))
+                using (ManagementObjectCollection mgmtClassInstances = mgmtClass.GetInstances())
                 {
-                    // WMI reports ProcessId as an unsigned integer, so it is unboxed as uint
-                    // before the conversion.
-                    int pid = (int)((uint)mgmtObject["ProcessId"]);
-                    if (pid == processID)
+                    foreach (ManagementObject mgmtObject in mgmtClassInstances)
                     {
-                        try
+                        using (mgmtObject)
                         {
-                            string name = (String)mgmtObject["Name"];
-                            return name;
+                            // WMI reports ProcessId as an unsigned integer, so it is unboxed as
+                            // uint before the conversion.
+                            int pid = (int)((uint)mgmtObject["ProcessId"]);
+                            if (pid == processID)
+                            {
+                                try
+                                {
+                                    string name = (String)mgmtObject["Name"];
+                                    return name;
+                                }
+                                catch (Exception ex) { Console.WriteLine(ex.Message); }
+                            }
                         }
-                        catch (Exception ex) { Console.WriteLine(ex.Message); }
                     }
                 }
             }

@@ -147,7 +147,8 @@ namespace DataSystemCOMWPFAP
         #region Private Members
 		/// <summary>
 		/// A null entry means the element is registered but its adapter is not built yet. Entries
-		/// are removed only by Uninit, which runs from dispatcher shutdown.
+		/// are removed by Uninit, which runs from dispatcher shutdown, and by Unloaded, after which
+		/// the next Loaded enters the element again.
 		/// </summary>
 		private static Dictionary<FrameworkElement, IAttachedControl> DSAttachedControls = new Dictionary<FrameworkElement, IAttachedControl>();
         #endregion
@@ -185,7 +186,7 @@ namespace DataSystemCOMWPFAP
 		{
 			if (DSAttachedControls.ContainsKey(obj))
 			{
-				// Builds the adapter only once. Later Loaded events reuse it, and an entry left
+				// Builds the adapter once per load. Unloaded releases it, and an entry left
 				// null is retried on the next Loaded.
 				if (DSAttachedControls[obj] == null)
 				{
@@ -292,12 +293,33 @@ namespace DataSystemCOMWPFAP
 
 			if (obj != null)
 			{
+				// Unloaded took the element out; its Loaded and Unloaded hooks stayed.
+				if (!IsInit(obj))
+				{
+					DSAttachedControls.Add(obj, null);
+				}
 				CreateAttachedControl(obj);
 			}
 		}
 
+		/// <summary>
+		/// Releases the adapter and its store monitor, and lets go of the element, until it is
+		/// loaded again.
+		/// </summary>
 		private static void fE_Unloaded(object sender, RoutedEventArgs e)
 		{
+			var obj = sender as FrameworkElement;
+			IAttachedControl attachedControl;
+
+			if (obj != null && DSAttachedControls.TryGetValue(obj, out attachedControl))
+			{
+				DSAttachedControls.Remove(obj);
+
+				if (attachedControl != null)
+				{
+					attachedControl.Detached();
+				}
+			}
 		}
 
 		private static void fE_Dispatcher_ShutdownStarted(object sender, EventArgs e)
@@ -482,8 +504,8 @@ namespace DataSystemCOMWPFAP
                     float itemValue = 0;
                     _itemFloat.Get(out itemValue);
 
-                    // The initial check uses a tolerance, e.g. a stored 0.50003 checks a button
-                    // whose selected value is 0.5. OnValueChanged compares exactly.
+                    // The check uses a tolerance, e.g. a stored 0.50003 checks a button whose
+                    // selected value is 0.5. OnValueChanged uses the same tolerance.
                     double epsilon = 0.0001;
                     _tbObj.IsChecked = (Math.Abs(itemValue - ((float)_floatSelectedValue)) < epsilon);
                 }
@@ -580,7 +602,7 @@ namespace DataSystemCOMWPFAP
 
                     float value;
                     _itemFloat.Get(out value);
-                    isChecked = (value == (float)_floatSelectedValue);
+                    isChecked = (Math.Abs(value - (float)_floatSelectedValue) < 0.0001);
                 }
                 else if (_itemU32 != null)
                 {
@@ -613,6 +635,7 @@ namespace DataSystemCOMWPFAP
         {
             private DependencyObject _Obj;
             private CommonDataSystemAP _commonAP;
+            private Delegate _valueChangedHandler;
 
             public uint Value
             {
@@ -648,6 +671,8 @@ namespace DataSystemCOMWPFAP
                 Value = (uint)(e.NewValue);
                 });
 
+                // Kept in a field so Detached removes the same delegate instance.
+                _valueChangedHandler = eh;
                 ei.AddEventHandler(_Obj, eh);
                 commonAP.Register(this);
             }
@@ -670,6 +695,9 @@ namespace DataSystemCOMWPFAP
             public void Detached()
             {
                 _commonAP.Unregister();
+
+                EventInfo ei = _Obj.GetType().GetEvent("ValueChanged");
+                ei.RemoveEventHandler(_Obj, _valueChangedHandler);
             }
         }
 
@@ -744,7 +772,7 @@ namespace DataSystemCOMWPFAP
         }
 
 		/// <summary>
-		/// Called by Uninit after the element's entry is removed.
+		/// Called by Uninit and by Unloaded after the element's entry is removed.
 		/// </summary>
 		interface  IAttachedControl
 		{

@@ -33,7 +33,7 @@ namespace GardeRel
 
         /// <summary>
         /// The change callback runs on every new value, including the first one set by the host
-        /// page. A null value empties all four lists and does not detach from the previous device.
+        /// page. It detaches from the previous device, and a null value empties all four lists.
         /// </summary>
         public static readonly DependencyProperty MMDeviceIDProperty = DependencyProperty.Register(
             "MMDeviceID", typeof(string), typeof(AudioFormatSelector), new PropertyMetadata(OnMMDeviceIdPropertyChanged));
@@ -560,7 +560,9 @@ namespace GardeRel
         /// <summary>
         /// Returns true only when the device manager call succeeded. It returns false when the
         /// enumerator is missing, the format is unsupported, the format matches the current mixer
-        /// format, or the call throws. CurrentDataMixer must be non-null.
+        /// format, or the call throws. CurrentDataMixer must be non-null. An unsupported or refused
+        /// format brings no MixerFormat change, so the lists are refreshed here to show the
+        /// device's format again.
         /// </summary>
         private bool SetAudioFormat(Format Format)
         {
@@ -571,6 +573,10 @@ namespace GardeRel
             if (audioFormat == null)
             {
                 Console.WriteLine(string.Format("Error: null audio format for channels '{0}' sample rate '{1}' bit rate '{2}'", Format.ChannelFormat.ChannelCount, Format.SampleRateFormat.Rate, Format.BitDepthFormat.Depth));
+                if (_audioFormatEnumerator != null)
+                {
+                    UpdateFormat();
+                }
                 return false;
             }
 
@@ -599,6 +605,7 @@ namespace GardeRel
                 catch
                 {
                     Console.WriteLine("Cannot set the audio format " + f);
+                    UpdateFormat();
                 }
             }
 
@@ -637,6 +644,11 @@ namespace GardeRel
         {
             AudioFormatSelector _this = (AudioFormatSelector)d;
 
+            if (_this._currentAudioDevice != null)
+            {
+                _this._currentAudioDevice.PropertyChanged -= _this._currentAudioDevice_PropertyChanged;
+            }
+
             _this.m_MMDeviceID = _this.MMDeviceID;
             if (_this.m_MMDeviceID != null)
             {
@@ -648,7 +660,7 @@ namespace GardeRel
                 _this.CurrentDataMixer = _this._currentAudioDevice.MixerFormat;
                 _this._audioFormatEnumerator = new AudioDeviceManager.AudioDeviceFormatEnumerator(_this._currentAudioDevice, _this.s_channelList, _this.s_sampleRateList, _this.s_bitDepthList);
 
-                // A new handler is attached each time a non-null ID is set.
+                // The handler is attached to the device of each non-null ID.
                 _this._currentAudioDevice.PropertyChanged += _this._currentAudioDevice_PropertyChanged;
 
                 _this.UpdateFormat();
@@ -656,6 +668,7 @@ namespace GardeRel
             }
             else
             {
+                _this._currentAudioDevice = null;
                 _this.ChannelList.Clear();
                 _this.SampleRateList.Clear();
                 _this.BitDepthList.Clear();
@@ -700,6 +713,8 @@ namespace GardeRel
                         _audioFormatEnumerator = new AudioDeviceManager.AudioDeviceFormatEnumerator(_currentAudioDevice, s_channelList, s_sampleRateList, s_bitDepthList);
                     }
 
+                    // The ID's change callback has attached it already; it is attached only once.
+                    _currentAudioDevice.PropertyChanged -= _currentAudioDevice_PropertyChanged;
                     _currentAudioDevice.PropertyChanged += _currentAudioDevice_PropertyChanged;
 
                     UpdateFormat();

@@ -22,6 +22,12 @@ namespace GardeRel
         private static void OnAudioPadPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var pad = (PadProperties)d;
+            if (e.OldValue is AudioPad oldPad)
+            {
+                // Detach from the previous pad first so its colour changes stop moving the radio
+                // buttons.
+                oldPad.PropertyChanged -= pad.AudioPad_PropertyChanged;
+            }
             // A null pad leaves the radio buttons and the shortcut control as they were.
             if (pad.AudioPad != null)
             {
@@ -45,28 +51,16 @@ namespace GardeRel
                     }
                 }
                 pad.ShortcutCaptureControl.AudioPad = pad.AudioPad;
+                pad.AudioPad.PropertyChanged += pad.AudioPad_PropertyChanged;
             }
         }
 
         public AudioPad AudioPad
         {
             get => (AudioPad)GetValue(AudioPadProperty);
-            // Only code that assigns this property runs the subscription logic. Bindings, styles
-            // and XAML call SetValue directly and skip it.
-            set
-            {
-                if (AudioPad != null)
-                {
-                    // Detach from the previous pad first so its colour changes stop moving the
-                    // radio buttons.
-                    AudioPad.PropertyChanged -= AudioPad_PropertyChanged;
-                }
-                SetValue(AudioPadProperty, value);
-                if (AudioPad != null)
-                {
-                    AudioPad.PropertyChanged += AudioPad_PropertyChanged;
-                }
-            }
+            // Bindings, styles and XAML call SetValue directly, so the change callback, not this
+            // setter, subscribes to the pad.
+            set => SetValue(AudioPadProperty, value);
         }
 
         /// <summary>
@@ -119,6 +113,8 @@ namespace GardeRel
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            // Loaded subscribes again.
+            Dispatcher.ShutdownStarted -= Dispatcher_ShutdownStarted;
         }
 
         private void ClearButton_Click(object sender, RoutedEventArgs e)

@@ -120,6 +120,8 @@ namespace GardeRel
             if (this._mmEnumerator != null)
             {
                 this._mmEnumerator.UnregisterEndpointNotificationCallback(this);
+                // Loaded creates a new enumerator.
+                this._mmEnumerator.Dispose();
                 _mmEnumerator = null;
             }
         }
@@ -157,6 +159,13 @@ namespace GardeRel
 
         private void UpdateDevicesList()
         {
+            // A rebuild queued by a device callback can run after Unloaded; Loaded rebuilds the
+            // list anyway.
+            if (_mmEnumerator == null)
+            {
+                return;
+            }
+
             _mmDeviceCollection = _mmEnumerator.EnumerateAudioEndPoints(_dataFlow, NAudio.CoreAudioApi.DeviceState.Active | NAudio.CoreAudioApi.DeviceState.Disabled);
 
             List<AudioDevice> ComaptibleDevices = new List<AudioDevice>();

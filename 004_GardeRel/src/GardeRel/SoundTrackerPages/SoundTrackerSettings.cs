@@ -136,7 +136,7 @@ namespace GardeRel.SoundTrackerPages
 
             //if this is the first time we open the popup, the value must be false because we don't want it to reopen the popup at
             //application launch
-            if (ShowAtStartup && _isInit == true)
+            if (ShowAtStartup && _isInit == false)
             {
                 AppSettings.ShowSoundTrackerPopUpAtStartup = false;
             }
@@ -159,6 +159,9 @@ namespace GardeRel.SoundTrackerPages
                 if (_mmDeviceEnumerator != null) 
                 {
                     _mmDeviceEnumerator.UnregisterEndpointNotificationCallback(this);
+                    // Initialize creates a new enumerator on the next load.
+                    _mmDeviceEnumerator.Dispose();
+                    _mmDeviceEnumerator = null;
                 }
 
                 StopSoundTrackerDisplayUpdate();

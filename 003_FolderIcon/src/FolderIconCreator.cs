@@ -38,8 +38,8 @@ namespace FolderIcon
             // the file to exist. A step that fails ends Create with false.
             if (CreateFolder(FolderPath))
             {
-                return CreateDesktopInitFile(FolderPath, iconFilePath)
-                    && SetInitFileAttributes(FolderPath)
+                return CreateDesktopIniFile(FolderPath, iconFilePath)
+                    && SetIniFileAttributes(FolderPath)
                     && SetFolderAttributes(FolderPath);
             }
             return false;
@@ -49,8 +49,8 @@ namespace FolderIcon
         {
             if (CreateFolder(FolderPath))
             {
-                return CreateDesktopInitFile(FolderPath, iconFilePath, true, iconIndex)
-                    && SetInitFileAttributes(FolderPath)
+                return CreateDesktopIniFile(FolderPath, iconFilePath, true, iconIndex)
+                    && SetIniFileAttributes(FolderPath)
                     && SetFolderAttributes(FolderPath);
             }
             return false;
@@ -79,7 +79,7 @@ namespace FolderIcon
             return true;
         }
 
-        private bool CreateDesktopInitFile(string folderPath, string iconFilePath,
+        private bool CreateDesktopIniFile(string folderPath, string iconFilePath,
             bool getIconFromDll = false, int iconIndex = 0)
         {
             if (!Directory.Exists(folderPath))
@@ -106,7 +106,7 @@ namespace FolderIcon
             return true;
         }
 
-        private bool SetInitFileAttributes(string folderPath)
+        private bool SetIniFileAttributes(string folderPath)
         {
 
             try

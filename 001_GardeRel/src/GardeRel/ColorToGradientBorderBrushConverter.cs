@@ -12,7 +12,7 @@ namespace GardeRel
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            System.Windows.Media.SolidColorBrush color = (System.Windows.Media.SolidColorBrush)value;
+            System.Windows.Media.SolidColorBrush colorBrush = (System.Windows.Media.SolidColorBrush)value;
 
             LinearGradientBrush sourceGradient = (LinearGradientBrush)System.Windows.Application.Current.FindResource("ColorGradientBorderBrush");
             LinearGradientBrush brush = new LinearGradientBrush();
@@ -20,7 +20,7 @@ namespace GardeRel
             brush.StartPoint = sourceGradient.StartPoint;
             brush.EndPoint = sourceGradient.EndPoint;
 
-            Color c = color.Color;
+            Color c = colorBrush.Color;
 
             System.Drawing.Color mycolor = System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
 
@@ -30,20 +30,20 @@ namespace GardeRel
             // End stop: hue shifted by 20, 30% saturation, fixed 0.8 brightness. Start stop:
             // original hue, 70% saturation, 80% brightness. For example, hue 200, saturation 1.0
             // and brightness 0.5 give (200, 0.7, 0.4) then (220, 0.3, 0.8).
-            System.Drawing.Color color1 = GardeRel.Data.AudioPad.ColorFromHSV(hue + 20, saturation * 0.3, 0.8);
-            Color set1 = Color.FromArgb(color1.A, color1.R, color1.G, color1.B);
+            System.Drawing.Color endDrawingColor = GardeRel.Data.AudioPad.ColorFromHSV(hue + 20, saturation * 0.3, 0.8);
+            Color endColor = Color.FromArgb(endDrawingColor.A, endDrawingColor.R, endDrawingColor.G, endDrawingColor.B);
 
-            System.Drawing.Color color2 = GardeRel.Data.AudioPad.ColorFromHSV(hue, saturation * 0.7, brightness * 0.8);
-            Color set2 = Color.FromArgb(color2.A, color2.R, color2.G, color2.B);
+            System.Drawing.Color startDrawingColor = GardeRel.Data.AudioPad.ColorFromHSV(hue, saturation * 0.7, brightness * 0.8);
+            Color startColor = Color.FromArgb(startDrawingColor.A, startDrawingColor.R, startDrawingColor.G, startDrawingColor.B);
 
             GradientStop stop = new GradientStop();
-            stop.Color = set2;
+            stop.Color = startColor;
 
             stop.Offset = sourceGradient.GradientStops[0].Offset;
             brush.GradientStops.Add(stop);
 
             GradientStop stopb = new GradientStop();
-            stopb.Color = set1;
+            stopb.Color = endColor;
             stopb.Offset = sourceGradient.GradientStops[1].Offset;
             brush.GradientStops.Add(stopb);
 

@@ -13,7 +13,7 @@ namespace GardeRel
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            System.Windows.Media.SolidColorBrush color = (System.Windows.Media.SolidColorBrush)value;
+            System.Windows.Media.SolidColorBrush colorBrush = (System.Windows.Media.SolidColorBrush)value;
 
             LinearGradientBrush sourceGradient = (LinearGradientBrush)System.Windows.Application.Current.FindResource("ColorGradientBrush");
             LinearGradientBrush brush = new LinearGradientBrush();
@@ -21,28 +21,28 @@ namespace GardeRel
             brush.StartPoint = sourceGradient.StartPoint;
             brush.EndPoint = sourceGradient.EndPoint;
         
-            Color c = color.Color;
+            Color c = colorBrush.Color;
             // Converted because the HSV helpers take System.Drawing colours.
-            System.Drawing.Color test = System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
+            System.Drawing.Color drawingColor = System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
 
             double hue, saturation, brightness;
-            GardeRel.Data.AudioPad.ColorToHSV(test, out hue, out saturation, out brightness);
+            GardeRel.Data.AudioPad.ColorToHSV(drawingColor, out hue, out saturation, out brightness);
 
             // End stop: 70% saturation at full brightness. Start stop: same hue and saturation at
             // half brightness. For example, saturation 1.0 and brightness 0.8 give stops of
             // 0.7/0.4 and 0.7/1.0.
-            System.Drawing.Color _Color = GardeRel.Data.AudioPad.ColorFromHSV(hue, saturation * 0.7, 1.0);
-            Color _ColorA = Color.FromArgb(_Color.A, _Color.R, _Color.G, _Color.B);
-            System.Drawing.Color _ColorB = GardeRel.Data.AudioPad.ColorFromHSV(hue, saturation * 0.7, brightness * 0.5);
-            Color _ColorB2 = Color.FromArgb(_ColorB.A, _ColorB.R, _ColorB.G, _ColorB.B);
+            System.Drawing.Color endDrawingColor = GardeRel.Data.AudioPad.ColorFromHSV(hue, saturation * 0.7, 1.0);
+            Color endColor = Color.FromArgb(endDrawingColor.A, endDrawingColor.R, endDrawingColor.G, endDrawingColor.B);
+            System.Drawing.Color startDrawingColor = GardeRel.Data.AudioPad.ColorFromHSV(hue, saturation * 0.7, brightness * 0.5);
+            Color startColor = Color.FromArgb(startDrawingColor.A, startDrawingColor.R, startDrawingColor.G, startDrawingColor.B);
 
             GradientStop stop = new GradientStop();
-            stop.Color = _ColorB2;
+            stop.Color = startColor;
             stop.Offset = sourceGradient.GradientStops[0].Offset;
             brush.GradientStops.Add(stop);
 
             GradientStop stopb = new GradientStop();
-            stopb.Color = _ColorA;
+            stopb.Color = endColor;
             stopb.Offset = sourceGradient.GradientStops[1].Offset;
             brush.GradientStops.Add(stopb);
 

@@ -39,7 +39,7 @@ namespace GardeRel
         /// assignments made while the lists are first filled never reach the device.
         /// </summary>
         private bool isLoaded = false;
-        private bool isLoaded2 = false;
+        private bool isDeviceLoaded = false;
         private DataFlow m_currentDataFlow;
         public static readonly DependencyProperty MMDeviceIDProperty =
               DependencyProperty.Register("MMDeviceID", typeof(String), typeof(AudioFormatSelector), new PropertyMetadata(OnMMDeviceIdPropertyChanged));
@@ -89,28 +89,28 @@ namespace GardeRel
         /// </summary>
         private static void OnMMDeviceIdPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            AudioFormatSelector sd = (AudioFormatSelector)d;
-            sd.m_MMDeviceID = sd.MMDeviceID;
-            if (sd.m_MMDeviceID != null)
+            AudioFormatSelector selector = (AudioFormatSelector)d;
+            selector.m_MMDeviceID = selector.MMDeviceID;
+            if (selector.m_MMDeviceID != null)
             {
-                sd._currentAudioDevice = new AudioDevice(sd.m_MMDeviceID);
-                sd.CurrentDataFlow = sd._currentAudioDevice.DataFlow;
-                sd.CurrentDataMixer = sd._currentAudioDevice.MixerFormat;
+                selector._currentAudioDevice = new AudioDevice(selector.m_MMDeviceID);
+                selector.CurrentDataFlow = selector._currentAudioDevice.DataFlow;
+                selector.CurrentDataMixer = selector._currentAudioDevice.MixerFormat;
                 // The enumerator receives the candidate lists. Only channel counts, rates and
                 // depths from those lists can ever be offered.
-                sd._audioFormatEnumerator = new AudioDeviceFormatEnumerator(sd._currentAudioDevice, sd.s_channelList, sd.s_sampleRateList, sd.s_bitDepthList);
-                sd._currentAudioDevice.PropertyChanged += sd._currentAudioDevice_PropertyChanged;
-                sd.UpdateFormat();
+                selector._audioFormatEnumerator = new AudioDeviceFormatEnumerator(selector._currentAudioDevice, selector.s_channelList, selector.s_sampleRateList, selector.s_bitDepthList);
+                selector._currentAudioDevice.PropertyChanged += selector._currentAudioDevice_PropertyChanged;
+                selector.UpdateFormat();
                 // This flag is set after UpdateFormat, so the selections made while filling the
                 // lists are not applied as user changes.
-                sd.isLoaded2 = true;
+                selector.isDeviceLoaded = true;
             }
             else
             {
-                sd.ChannelList.Clear();
-                sd.SampleRateList.Clear();
-                sd.BitDepthList.Clear();
-                sd.ChannelCaptureList.Clear();
+                selector.ChannelList.Clear();
+                selector.SampleRateList.Clear();
+                selector.BitDepthList.Clear();
+                selector.ChannelCaptureList.Clear();
             }
         }
         //-----------------------------------------------------
@@ -258,8 +258,7 @@ namespace GardeRel
                 {
                     if (!platformAuthorizedChannelList.Contains(_channelList[listIndex]))
                     {
-                        var channelConfigItem = _channelList[listIndex];
-                        toRemove.Add(channelConfigItem);
+                        toRemove.Add(_channelList[listIndex]);
                     }
                 }
 
@@ -310,8 +309,7 @@ namespace GardeRel
                 {
                     if (!platformAuthorizedSampleRateList.Contains(_sampleRateList[listIndex]))
                     {
-                        var sampleRateItem = _sampleRateList[listIndex];
-                        toRemove.Add(sampleRateItem);
+                        toRemove.Add(_sampleRateList[listIndex]);
                     }
                 }
 
@@ -359,8 +357,7 @@ namespace GardeRel
                 {
                     if (!platformAuthorizedBitDepthList.Contains(_bitDepthList[listIndex]))
                     {
-                        var bitDepthItem = _bitDepthList[listIndex];
-                        toRemove.Add(bitDepthItem);
+                        toRemove.Add(_bitDepthList[listIndex]);
                     }
                 }
 
@@ -442,13 +439,12 @@ namespace GardeRel
             {
                 return;
             }
-            if (isLoaded && isLoaded2)
+            if (isLoaded && isDeviceLoaded)
             {
                 ChannelConfig item = (ChannelConfig)e.AddedItems[0];
                 // Only the channel count changes. Rate and container bits come from the current
                 // mixer format.
-                Format temp = new Format(item, new SampleRate(CurrentDataMixer.SampleRate), new BitDepth(CurrentDataMixer.BitsPerSample));
-                SetAudioFormat(temp);
+                SetAudioFormat(new Format(item, new SampleRate(CurrentDataMixer.SampleRate), new BitDepth(CurrentDataMixer.BitsPerSample)));
                 // The device's actual format is read back so the next change builds on what the
                 // device reports.
                 CurrentDataMixer = _currentAudioDevice.MixerFormat;
@@ -461,11 +457,10 @@ namespace GardeRel
             {
                 return;
             }
-            if (isLoaded && isLoaded2)
+            if (isLoaded && isDeviceLoaded)
             {
                 SampleRate item = (SampleRate)e.AddedItems[0];
-                Format temp = new Format(new ChannelConfig(CurrentDataMixer.Channels), item, new BitDepth(CurrentDataMixer.BitsPerSample));
-                SetAudioFormat(temp);
+                SetAudioFormat(new Format(new ChannelConfig(CurrentDataMixer.Channels), item, new BitDepth(CurrentDataMixer.BitsPerSample)));
                 CurrentDataMixer = _currentAudioDevice.MixerFormat;
             }
         }
@@ -476,11 +471,10 @@ namespace GardeRel
             {
                 return;
             }
-            if (isLoaded && isLoaded2)
+            if (isLoaded && isDeviceLoaded)
             {
                 BitDepth item = (BitDepth)e.AddedItems[0];
-                Format temp = new Format(new ChannelConfig(CurrentDataMixer.Channels), new SampleRate(CurrentDataMixer.SampleRate), item);
-                SetAudioFormat(temp);
+                SetAudioFormat(new Format(new ChannelConfig(CurrentDataMixer.Channels), new SampleRate(CurrentDataMixer.SampleRate), item));
                 CurrentDataMixer = _currentAudioDevice.MixerFormat;
             }
         }
@@ -491,7 +485,7 @@ namespace GardeRel
             {
                 return;
             }
-            if (isLoaded && isLoaded2)
+            if (isLoaded && isDeviceLoaded)
             {
                 Format item = (Format)e.AddedItems[0];
                 SetAudioFormat(item);

@@ -224,15 +224,15 @@ namespace GardeRel
             }
 
             // Finally the default application is pointed at the default profile.
-            INSApplication theApp = null;
+            INSApplication defaultApplication = null;
 
-            NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(ref theApp);
+            NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(ref defaultApplication);
 
-            INSProfile theProfile2 = null;
+            INSProfile defaultProfile = null;
 
-            NahimicSettingsControl.s_NahimicSettings.OpenDefaultProfile(ref theProfile2);
+            NahimicSettingsControl.s_NahimicSettings.OpenDefaultProfile(ref defaultProfile);
 
-            theApp.SetProfile(theProfile2);
+            defaultApplication.SetProfile(defaultProfile);
 
         }
         private void ResetGlobalNHSettings()

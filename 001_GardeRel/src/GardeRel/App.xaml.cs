@@ -95,16 +95,16 @@ namespace GardeRel
         bool IsAlreadyRunning()
         {
             const string Unique = "BriberoDell-BelleTra";
-            bool result;
+            bool createdNew;
             // The returned flag is true only when this call created the mutex, and then this
             // process owns it; keeping it in a field holds it for the life of the process.
-            srMutex = new System.Threading.Mutex(true, Unique, out result);
+            srMutex = new System.Threading.Mutex(true, Unique, out createdNew);
 
             // A second copy drops its reference, since it never owned the mutex.
-            if (result == false)
+            if (createdNew == false)
                 srMutex = null;
 
-            return result == false;
+            return createdNew == false;
         }
 
         void StopIfSecondOne()

@@ -225,7 +225,7 @@ namespace GardeRel
                 }
                 else
                 {
-                    XmlElement eqPresetsX = document.CreateElement("SavedEQPreset");
+                    XmlElement eqPresetsX = document.CreateElement(elem);
                     settingsNode.AppendChild(eqPresetsX);
                     XmlElement newData = document.CreateElement(id);
                     newData.SetAttribute("Value", value.ToString());

@@ -68,7 +68,6 @@ namespace GardeRel
         private void UpdateProfile()
         {
             INSProfile profile = null;
-            Guid profileID = NSProfileId;
             NahimicSettingsControl.s_NahimicSettings.OpenProfile(NSProfileId, ref profile);
             Profile = new NSProfile(profile);
         }
@@ -113,10 +112,9 @@ namespace GardeRel
         /// </summary>
         private void Update_CurrentEqPresetIsCustom()
         {
-            bool nextCurrent = FactoryPresets.Contains(CurrentEqPreset);
-            bool nextCustom = !nextCurrent;
+            bool isFactoryPreset = FactoryPresets.Contains(CurrentEqPreset);
 
-            SetValue(CurrentEqPresetIsCustomKey, nextCustom);
+            SetValue(CurrentEqPresetIsCustomKey, !isFactoryPreset);
         }
 
         /// <summary>
@@ -405,11 +403,11 @@ namespace GardeRel
         /// </summary>
         private static void SyncSetting(ENahimicSetting setting, INSStore srcStore, INSStore dstStore)
         {
-            srcStore.OpenSetting(setting, out INSSetting settingEq);
-            dstStore.OpenSetting(setting, out INSSetting settingProfile);
+            srcStore.OpenSetting(setting, out INSSetting srcSetting);
+            dstStore.OpenSetting(setting, out INSSetting dstSetting);
 
-            settingEq.GetFloatSetting(out float value);
-            settingProfile.SetFloatSetting(value);
+            srcSetting.GetFloatSetting(out float value);
+            dstSetting.SetFloatSetting(value);
         }
 
         /// <summary>

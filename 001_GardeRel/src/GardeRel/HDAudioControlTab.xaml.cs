@@ -223,8 +223,7 @@ namespace GardeRel
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             double width = (double)value;
-            Thickness th = new Thickness(-width, 0, 0, 0);
-            return th;
+            return new Thickness(-width, 0, 0, 0);
         }
 
 

@@ -83,15 +83,15 @@ namespace GardeRel
         {
             base.OnApplyTemplate();
 
-            if (GetTemplateChild("PART_BlockedVuMeter") is AudioSessionVuMeter AudioSessionVu1)
+            if (GetTemplateChild("PART_BlockedVuMeter") is AudioSessionVuMeter blockedVuMeter)
             {
-                PART_BlockedVuMeter = AudioSessionVu1;
+                PART_BlockedVuMeter = blockedVuMeter;
                 PART_BlockedVuMeter.AudioMeterInformations = AudioMeterInformations;
             }
 
-            if (GetTemplateChild("PART_PassedVuMeter") is AudioSessionVuMeter AudioSessionVu2)
+            if (GetTemplateChild("PART_PassedVuMeter") is AudioSessionVuMeter passedVuMeter)
             {
-                PART_PassedVuMeter = AudioSessionVu2;
+                PART_PassedVuMeter = passedVuMeter;
                 PART_PassedVuMeter.AudioMeterInformations = AudioMeterInformations;
             }
 
@@ -103,9 +103,9 @@ namespace GardeRel
                 PART_Slider.NSetting = ENahimicSetting.NAHIMIC_SETTING_MICLEVELER_GAIN;
             }
 
-            if (GetTemplateChild("PART_Border") is Border border0)
+            if (GetTemplateChild("PART_Border") is Border border)
             {
-                PART_Border = border0;
+                PART_Border = border;
             }
 
             if (GetTemplateChild("PART_ProgressBar") is ProgressBar progressBar)
@@ -190,13 +190,13 @@ namespace GardeRel
                     NahimicSettingsControl.s_NahimicSettings.GetVUMeterEnergy(
                             ENahimicSetting.NAHIMIC_SETTING_MICLEVELER_LEVEL_IN_TRANSLATION_1,
                             ENahimicSettingDevice.NAHIMIC_DEVICE_CAPTURE,
-                            out float a);
+                            out float level1);
                     NahimicSettingsControl.s_NahimicSettings.GetVUMeterEnergy(
                            ENahimicSetting.NAHIMIC_SETTING_MICLEVELER_LEVEL_IN_TRANSLATION_2,
                            ENahimicSettingDevice.NAHIMIC_DEVICE_CAPTURE,
-                           out float b);
+                           out float level2);
                     // Average of the two input level readings. For example, -30 and -20 give -25.
-                    float c = (a + b) / 2.0F;
+                    float averageLevel = (level1 + level2) / 2.0F;
 
 
                     store.OpenSetting(ENahimicSetting.NAHIMIC_SETTING_MICLEVELER_ATTENUATION, out INSSetting setting);
@@ -205,7 +205,7 @@ namespace GardeRel
                     // Attenuation plus the average level, clamped to the bar's range. With a range
                     // of -40..0 and an attenuation of -10, an average of -25 gives -35, and an
                     // average of -35 gives -45, which is clamped to -40.
-                    float value = (attenuation) + c;
+                    float value = (attenuation) + averageLevel;
                     value = Math.Max(value, (float)PART_ProgressBar.Minimum);
                     value = Math.Min(value, (float)PART_ProgressBar.Maximum);
 

@@ -217,7 +217,7 @@ namespace GardeRel
                 bgrabyte = new Byte[width * height * bpp];
                 lSize = Marshal.SizeOf(bgrabyte[0]) * bgrabyte.Length;
 
-                lBitmapImage.CopyPixels(bgrabyte, width * 4, 0);
+                lBitmapImage.CopyPixels(bgrabyte, width * bpp, 0);
             }
             catch (Exception ex)
             {

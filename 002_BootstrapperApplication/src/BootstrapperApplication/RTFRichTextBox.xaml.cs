@@ -16,8 +16,8 @@ namespace BootstrapperApplication
         /// </summary>
         public static readonly DependencyProperty FileNameProperty =
             DependencyProperty.Register("FileName", typeof (string), typeof (RTFRichTextBox),
-                                        new FrameworkPropertyMetadata((object) null,
-                                                                      (PropertyChangedCallback) null,
+                                        new FrameworkPropertyMetadata(null,
+                                                                      null,
                                                                       new CoerceValueCallback(
                                                                           OnFileNamePropertyChanged)));
 

@@ -167,18 +167,18 @@ namespace GardeRel
             ResetAllAudioProfileNHSettings();
             ResetGlobalNHSettings();
 
-            var NahimicGeneralTab = (TabItem)_mainwindow.FindName("tabItemMicrophone");
-            var HDMatrixTab = (TabItem)_mainwindow.FindName("tabItemHDAudioRecorder");
+            var MicrophoneTabItem = (TabItem)_mainwindow.FindName("tabItemMicrophone");
+            var HDAudioTab = (TabItem)_mainwindow.FindName("tabItemHDAudioRecorder");
             var SoundTrackerTab = (TabItem)_mainwindow.FindName("tabItemSoundTracker");
 
-            HDAudioControlTab hdMatrixTabFind = (HDAudioControlTab)HDMatrixTab.FindName("TabHDAudio");
+            HDAudioControlTab hdAudioTabFind = (HDAudioControlTab)HDAudioTab.FindName("TabHDAudio");
             SoundTracker soundTrackerTabFind = (SoundTracker)SoundTrackerTab.FindName("TabSoundTracker");
 
-            hdMatrixTabFind.Reset();
+            hdAudioTabFind.Reset();
             soundTrackerTabFind.SoundTrackerSettings.Reset();
 
-            MicrophoneTab nhnmGeneralTabFind = (MicrophoneTab)NahimicGeneralTab.FindName("TabMicro");
-            nhnmGeneralTabFind.Reset();
+            MicrophoneTab microphoneTabFind = (MicrophoneTab)MicrophoneTabItem.FindName("TabMicro");
+            microphoneTabFind.Reset();
 
             // The flags are written straight to AppSettings, so each owning control is told to
             // refresh its ShowAtStartup binding. The SoundTracker flag goes to
@@ -187,7 +187,7 @@ namespace GardeRel
             soundTrackerTabFind.SoundTrackerSettings.NotifyPropertyChanged("ShowAtStartup");
 
             AppSettings.ShowLaunchPadPopUpAtStartup = true;
-            hdMatrixTabFind.NotifyPropertyChanged("ShowAtStartup");
+            hdAudioTabFind.NotifyPropertyChanged("ShowAtStartup");
 
             // Enable is called directly rather than through AnalyticsEnable, so the reset sends no
             // ActivateAnalytics action.
@@ -270,17 +270,17 @@ namespace GardeRel
             }
 
             // This opens the custom headphones setting and forces it on if it is off.
-            INSSetting customSpeakerSetting;
+            INSSetting customHeadphonesSetting;
 
-            GlobalStore.OpenSetting(ENahimicSetting.NS_ST_CUSTOM_HEADPHONES_ID, out customSpeakerSetting);
+            GlobalStore.OpenSetting(ENahimicSetting.NS_ST_CUSTOM_HEADPHONES_ID, out customHeadphonesSetting);
 
-            bool enableCustomSpeaker;
+            bool enableCustomHeadphones;
 
-            customSpeakerSetting.GetBoolSetting(out enableCustomSpeaker);
+            customHeadphonesSetting.GetBoolSetting(out enableCustomHeadphones);
 
-            if (!enableCustomSpeaker)
+            if (!enableCustomHeadphones)
             {
-                customSpeakerSetting.SetBoolSetting(true);
+                customHeadphonesSetting.SetBoolSetting(true);
             }
         }
 

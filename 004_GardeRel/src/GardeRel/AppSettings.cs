@@ -173,8 +173,8 @@ namespace GardeRel
                 catch
                 {
                     // Doc file is not exists.
-                    XmlElement element0 = doc.CreateElement("Settings");
-                    doc.AppendChild(element0);
+                    XmlElement settingsElement = doc.CreateElement("Settings");
+                    doc.AppendChild(settingsElement);
                 }
 
                 XmlNode root = doc.DocumentElement;
@@ -193,9 +193,9 @@ namespace GardeRel
                 }
                 else
                 {
-                    XmlElement element1 = doc.CreateElement(name);
-                    element1.SetAttribute("Value", value.ToString());
-                    root.AppendChild(element1);
+                    XmlElement settingElement = doc.CreateElement(name);
+                    settingElement.SetAttribute("Value", value.ToString());
+                    root.AppendChild(settingElement);
                 }
 
                 try

@@ -455,7 +455,7 @@ namespace GardeRel
         private void UpdateBitDepthList()
         {
             // Each depth is probed with the mixer's current channel count and rate held fixed.
-            List<BitDepth> channelConfigs = new List<BitDepth>();
+            List<BitDepth> bitDepths = new List<BitDepth>();
             for (int c = 0; c < s_bitDepthList.Count; ++c)
             {
                 WaveFormatExtensible audioFormat = _audioFormatEnumerator.GetSupportedFormat(
@@ -464,12 +464,12 @@ namespace GardeRel
 
                 if (audioFormat != null)
                 {
-                    channelConfigs.Add(new BitDepth(s_bitDepthList[c]));
+                    bitDepths.Add(new BitDepth(s_bitDepthList[c]));
                 }
             }
 
             // Add the missing item
-            foreach (BitDepth item in channelConfigs)
+            foreach (BitDepth item in bitDepths)
             {
                 if (!_bitDepthList.Contains(item))
                 {
@@ -482,7 +482,7 @@ namespace GardeRel
             List<BitDepth> itemToDelete = new List<BitDepth>();
             for (int i = 0; i < n; ++i)
             {
-                if (!channelConfigs.Contains(_bitDepthList[i]))
+                if (!bitDepths.Contains(_bitDepthList[i]))
                 {
                     itemToDelete.Add(_bitDepthList[i]);
                 }

@@ -275,7 +275,7 @@ namespace GardeRel
             List<string> propertiesToUpdate = new List<string> { "FrontLevel", "CenterLevel", "SubwooferLevel", "RearLevel", "SideLevel" };
             if (propertiesToUpdate.Contains(e.PropertyName))
             {
-                ThreadStart tst_UI = delegate
+                ThreadStart updateUI = delegate
                 {
                 // The sliders belong to the UI thread, so each level change is applied through the
                 // Dispatcher. Invoke blocks only this worker thread until the update has run at
@@ -327,11 +327,11 @@ namespace GardeRel
 
                 // A new thread is started for every level event, so the code raising
                 // PropertyChanged returns at once and never waits on the UI thread.
-                Thread m_TST_UI_ASK = new Thread(tst_UI);
+                Thread updateUIThread = new Thread(updateUI);
                 // When this worker ends, runtime callable wrappers it used are not cleaned up
                 // eagerly.
-                m_TST_UI_ASK.DisableComObjectEagerCleanup();
-                m_TST_UI_ASK.Start();
+                updateUIThread.DisableComObjectEagerCleanup();
+                updateUIThread.Start();
             }
         }
         #endregion

@@ -20,9 +20,9 @@ namespace GardeRel
             LinearGradientBrush resourcesGradient = (LinearGradientBrush)Application.Current.FindResource("ColorGradientBrush");
 
             // A new brush is built on every call, so the shared resource is never modified.
-            LinearGradientBrush test = new LinearGradientBrush();
-            test.StartPoint = resourcesGradient.StartPoint;
-            test.EndPoint = resourcesGradient.EndPoint;
+            LinearGradientBrush gradient = new LinearGradientBrush();
+            gradient.StartPoint = resourcesGradient.StartPoint;
+            gradient.EndPoint = resourcesGradient.EndPoint;
 
             Color color = padColor.Color;
             // The AudioPad HSV helpers work on System.Drawing.Color.
@@ -45,14 +45,14 @@ namespace GardeRel
             GradientStop stop1 = new GradientStop();
             stop1.Color = darker;
             stop1.Offset = resourcesGradient.GradientStops[0].Offset;
-            test.GradientStops.Add(stop1);
+            gradient.GradientStops.Add(stop1);
 
             GradientStop stop2 = new GradientStop();
             stop2.Color = lighter;
             stop2.Offset = resourcesGradient.GradientStops[1].Offset;
-            test.GradientStops.Add(stop2);
+            gradient.GradientStops.Add(stop2);
 
-            return test;
+            return gradient;
         }
 
         public object ConvertBack(object value, Type targetType,

@@ -589,7 +589,7 @@ namespace GardeRel
             // format, the container size comparison above decides the bit depth.
             bool validBitDepthChanged = m != null && m.ValidBitsPerSample != f.wValidBitsPerSample;
             bool channelConfigChanged = CurrentDataMixer.Channels != f.nChannels;
-            bool sampleRateChange = CurrentDataMixer.SampleRate != (long)f.nSamplesPerSec;
+            bool sampleRateChange = CurrentDataMixer.SampleRate != f.nSamplesPerSec;
 
             if (bitDepthChanged || validBitDepthChanged || channelConfigChanged || sampleRateChange)
             {

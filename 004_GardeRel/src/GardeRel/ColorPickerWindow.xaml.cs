@@ -35,8 +35,7 @@ namespace GardeRel
                 {
                     _selectedColor = value;
 
-                    var brush = new SolidColorBrush(_selectedColor);
-                    SelectedColorBrush = brush;
+                    SelectedColorBrush = new SolidColorBrush(_selectedColor);
 
                     UpdateOverview();
                     NotifyPropertyChanged("SelectedColor");
@@ -123,8 +122,7 @@ namespace GardeRel
 
         private void UpdateOverview()
         {
-            var fillBrush = (DrawingBrush)this.FindResource("ArrowBrush");
-            ArrowBorder.Background = fillBrush;
+            ArrowBorder.Background = (DrawingBrush)this.FindResource("ArrowBrush");
         }
 
         private void Window_Initialized(object sender, EventArgs e)

@@ -157,16 +157,12 @@ namespace GardeRel
         {
             INSProfile nsp;
 
-            ((INSControl)NahimicSettingsControl.s_NahimicSettings).DuplicateProfile(_currentaudioprofile.NSAudioProfile.ID, out nsp);
+            NahimicSettingsControl.s_NahimicSettings.DuplicateProfile(_currentaudioprofile.NSAudioProfile.ID, out nsp);
             nsp.SetName(ProfileNameTextBox.Text);
 
             EAudioProfileIcon icon = ConvertIconNameToEAudioProfileIcon(IconSelected);
 
-            NSProfile newnsp = new NSProfile(nsp);
-
-            AudioProfile newap = new AudioProfile(newnsp, icon, true);
-
-            return newap;
+            return new AudioProfile(new NSProfile(nsp), icon, true);
         }
         private EAudioProfileIcon ConvertIconNameToEAudioProfileIcon(string iconname)
         {

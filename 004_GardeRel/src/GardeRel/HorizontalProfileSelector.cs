@@ -137,14 +137,12 @@ namespace GardeRel {
                         if (FactoryAudioProfileOrder.Contains(NSProfile.ID))
                         {
                             EAudioProfileIcon icon = GetIconFactoryProfile(NSProfile.Name);
-                            var audioProfileBeMigrated = new Data.AudioProfile(NSProfile, icon, false);
-                            listAudioProfile.Add(audioProfileBeMigrated);
+                            listAudioProfile.Add(new Data.AudioProfile(NSProfile, icon, false));
                         }
                         else
                         {
                             EAudioProfileIcon icon = Data.Storage.GetIconCustomProfile(NSProfile.ID);
-                            AudioProfile valueRt = new Data.AudioProfile(NSProfile, icon, isCustom: true);
-                            listAudioProfile.Add(valueRt);
+                            listAudioProfile.Add(new Data.AudioProfile(NSProfile, icon, isCustom: true));
                         }
                     }
 
@@ -313,8 +311,7 @@ namespace GardeRel {
             // reapply the profile to the default application.
             if (ProfileList.SelectedItem != null)
             {
-                AudioProfile tempCurrentProfile = (AudioProfile)ProfileList.SelectedItem;
-                CurrentProfile = tempCurrentProfile;
+                CurrentProfile = (AudioProfile)ProfileList.SelectedItem;
                 SetCurrentProfile(CurrentProfile);
                 ProfileList.ScrollIntoView(ProfileList.SelectedItem);
                 // The first non-null selection after construction comes from the initial binding
@@ -349,14 +346,12 @@ namespace GardeRel {
 
         private void ScrollRightButton_Click(object sender, RoutedEventArgs e)
         {
-            double i = HorizontalScrollViewer.HorizontalOffset;
-            HorizontalScrollViewer.ScrollToHorizontalOffset(i + _scrollWidth);
+            HorizontalScrollViewer.ScrollToHorizontalOffset(HorizontalScrollViewer.HorizontalOffset + _scrollWidth);
         }
 
         private void ScrollLeftButton_Click(object sender, RoutedEventArgs e)
         {
-            double i = HorizontalScrollViewer.HorizontalOffset;
-            HorizontalScrollViewer.ScrollToHorizontalOffset(i - _scrollWidth);
+            HorizontalScrollViewer.ScrollToHorizontalOffset(HorizontalScrollViewer.HorizontalOffset - _scrollWidth);
         }
 
         #region NAHIMIC MEDIA ENGINE

@@ -105,7 +105,7 @@ namespace GardeRel.Data
             }
             set
             {
-                _controller.SetConfig((uint)value.ID);
+                _controller.SetConfig(value.ID);
             }
         }
 

@@ -829,7 +829,6 @@ namespace AudioDeviceManager
                 _bRegistered = false;
                 try
                 {
-                    var volume = _mmDevice.AudioEndpointVolume;
                     _mmDevice.AudioEndpointVolume.OnVolumeNotification -= UpdateMute;
                 }
                 catch (Exception)
@@ -866,8 +865,8 @@ namespace AudioDeviceManager
                 if (deviceTopo != null)
                 {
                     IConnector plug = null;
-                    int nTopo = 0;
-                    deviceTopo.GetConnectorCount(out nTopo);
+                    int connectorCount = 0;
+                    deviceTopo.GetConnectorCount(out connectorCount);
 
                     deviceTopo.GetConnector(0, out plug);
 
@@ -1172,7 +1171,7 @@ namespace AudioDeviceManager
         /// </summary>
         static double Scale(float value, float MaxValue)
         {
-            return Math.Pow(10, ((float)(value - MaxValue) / 20));
+            return Math.Pow(10, (value - MaxValue) / 20);
         }
 
 
@@ -1235,7 +1234,7 @@ namespace AudioDeviceManager
         /// A missing part or any failed call is swallowed, so the caller gets no error and the
         /// level stays unchanged. The other channel setters behave the same way.
         /// </summary>
-        void SetFrontLevel(float dB)
+        void SetFrontLevel(float ratio)
         {
             float minLevel = 0;
             float maxLevel = 100;
@@ -1253,7 +1252,7 @@ namespace AudioDeviceManager
                     // Inverse of Scale. The argument is treated as a linear ratio and turned into
                     // dB below maxLevel. With maxLevel 0, a ratio of 0.5 gives about -6.02 dB, and
                     // a ratio of 1.0 gives maxLevel itself.
-                    level = maxLevel + 20 * Math.Log10(dB);
+                    level = maxLevel + 20 * Math.Log10(ratio);
                     // SetLevelUniform writes one level to every channel, while the getter reads
                     // only channel 0. Guid.Empty is the event context passed back through
                     // OnNotify.
@@ -1317,7 +1316,7 @@ namespace AudioDeviceManager
         }
 
 
-        void SetRearLevel(float dB)
+        void SetRearLevel(float ratio)
         {
             float minLevel = 0;
             float maxLevel = 100;
@@ -1332,7 +1331,7 @@ namespace AudioDeviceManager
                 {
                     IAudioVolumeLevel channelLevel = o as IAudioVolumeLevel;
                     channelLevel.GetLevelRange(0, out minLevel, out maxLevel, out stepping);
-                    level = maxLevel + 20 * Math.Log10(dB);
+                    level = maxLevel + 20 * Math.Log10(ratio);
                     channelLevel.SetLevelUniform((float)level, Guid.Empty);
                 }
             }
@@ -1391,7 +1390,7 @@ namespace AudioDeviceManager
         }
 
 
-        void SetSubLevel(float dB)
+        void SetSubLevel(float ratio)
         {
             float minLevel = 0;
             float maxLevel = 100;
@@ -1406,7 +1405,7 @@ namespace AudioDeviceManager
                 {
                     IAudioVolumeLevel channelLevel = o as IAudioVolumeLevel;
                     channelLevel.GetLevelRange(0, out minLevel, out maxLevel, out stepping);
-                    level = maxLevel + 20 * Math.Log10(dB);
+                    level = maxLevel + 20 * Math.Log10(ratio);
                     channelLevel.SetLevelUniform((float)level, Guid.Empty);
                 }
             }
@@ -1466,7 +1465,7 @@ namespace AudioDeviceManager
         }
 
 
-        void SetCenterLevel(float dB)
+        void SetCenterLevel(float ratio)
         {
             float minLevel = 0;
             float maxLevel = 100;
@@ -1481,7 +1480,7 @@ namespace AudioDeviceManager
                 {
                     IAudioVolumeLevel channelLevel = o as IAudioVolumeLevel;
                     channelLevel.GetLevelRange(0, out minLevel, out maxLevel, out stepping);
-                    level = maxLevel + 20 * Math.Log10(dB);
+                    level = maxLevel + 20 * Math.Log10(ratio);
                     channelLevel.SetLevelUniform((float)level, Guid.Empty);
                 }
             }
@@ -1499,7 +1498,7 @@ namespace AudioDeviceManager
         {
             get
             {
-                return GetSideLevell();
+                return GetSideLevel();
             }
             set
             {
@@ -1507,7 +1506,7 @@ namespace AudioDeviceManager
             }
         }
 
-        float GetSideLevell()
+        float GetSideLevel()
         {
 
             float dB = 0;
@@ -1539,7 +1538,7 @@ namespace AudioDeviceManager
             return normalized_volume;
         }
 
-        void SetSideLevel(float dB)
+        void SetSideLevel(float ratio)
         {
             float minLevel = 0;
             float maxLevel = 100;
@@ -1554,7 +1553,7 @@ namespace AudioDeviceManager
                 {
                     IAudioVolumeLevel channelLevel = o as IAudioVolumeLevel;
                     channelLevel.GetLevelRange(0, out minLevel, out maxLevel, out stepping);
-                    level = maxLevel + 20 * Math.Log10(dB);
+                    level = maxLevel + 20 * Math.Log10(ratio);
                     channelLevel.SetLevelUniform((float)level, Guid.Empty);
                 }
             }
@@ -1659,8 +1658,7 @@ namespace AudioDeviceManager
 
                         if (jack != null)
                         {
-                            IPart part = jack as IPart;
-                            return part;
+                            return jack as IPart;
                         }
                     }
                 }
@@ -1803,7 +1801,7 @@ namespace AudioDeviceManager
             try
             {
                 AudioDevice device = (AudioDevice)obj;
-                return this.ID == (obj as AudioDevice).ID;
+                return this.ID == device.ID;
             }
             catch { }
 
@@ -2023,7 +2021,7 @@ namespace AudioDeviceManager
             SafePolicyConfig pPSC = new SafePolicyConfig();
             PropVariant value;
             int hresult = pPSC.GetPropertyValue(ID, bFxStore, ref key, out value);
-            if (hresult != 0 || value.varType != 0x1f) // VT_LPWSTR
+            if (hresult != 0 || value.varType != PropVariant.VT_LPWSTR)
             {
                 return null;
             }
@@ -2044,7 +2042,7 @@ namespace AudioDeviceManager
             SafePolicyConfig pPSC = new SafePolicyConfig();
             PropVariant value;
             int hresult = pPSC.GetPropertyValue(ID, bFxStore, ref key, out value);
-            if (hresult != 0 || value.varType != 0x13) // VT_UI4
+            if (hresult != 0 || value.varType != PropVariant.VT_UI4)
             {
                 return null;
             }

@@ -350,11 +350,10 @@ namespace AudioDeviceManager
             // Example: 6 channels of 24 bits give 6 × 24 / 8 = 18 bytes per frame; at 48000 Hz
             // that is 18 × 48000 = 864000 bytes per second.
             structure.nBlockAlign = (UInt16)(structure.nChannels * structure.wBitsPerSample / 8);
-            structure.nAvgBytesPerSec = (uint)(structure.nSamplesPerSec * structure.nBlockAlign);
+            structure.nAvgBytesPerSec = structure.nSamplesPerSec * structure.nBlockAlign;
             structure.wFormatTag = (UInt16)WaveFormatEncoding.Extensible;
 
-            Guid subFormat = format.SubFormat;
-            structure.SubFormat = subFormat;
+            structure.SubFormat = format.SubFormat;
 
             return structure;
         }

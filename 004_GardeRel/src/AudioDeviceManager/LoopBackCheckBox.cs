@@ -168,7 +168,7 @@ namespace AudioDeviceManager
 
         private void UpdateState()
         {
-            bool IsChecked;
+            bool loopbackState;
 
             //If device is not avilable, then reset the 'IsChecked' state of checkbox. Don't set any loopback state of non-available renderdevice.
             if (MMCaptureDeviceId == null)
@@ -177,8 +177,8 @@ namespace AudioDeviceManager
             }
             else if (MMRenderDeviceType != "Headphones" && MMRenderDeviceType != "HiFiHeadphones")
             {
-                _sDevManager.GetCaptureLoopbackState(MMCaptureDeviceId, out IsChecked);
-                if (IsChecked)
+                _sDevManager.GetCaptureLoopbackState(MMCaptureDeviceId, out loopbackState);
+                if (loopbackState)
                 {
                     _sDevManager.SetCaptureLoopbackState(MMCaptureDeviceId, false);
                     this.IsChecked = false;
@@ -191,9 +191,9 @@ namespace AudioDeviceManager
                 IsUpdating = true;
 
                 //Update the 'IsChecked' state of checkbox, Don't set any 'IsChecked' state.
-                _sDevManager.GetCaptureLoopbackState(MMCaptureDeviceId, out IsChecked);
+                _sDevManager.GetCaptureLoopbackState(MMCaptureDeviceId, out loopbackState);
 
-                this.IsChecked = IsChecked;
+                this.IsChecked = loopbackState;
                 IsUpdating = false;
             }
         }
@@ -202,7 +202,7 @@ namespace AudioDeviceManager
         /// Brings the box in line with the device's current listen-back state and never changes the
         /// device.
         /// </summary>
-        public void UpdateUILookbackState()
+        public void UpdateUILoopbackState()
         {
             if (MMCaptureDeviceId == null)
             {
@@ -211,11 +211,11 @@ namespace AudioDeviceManager
 
             IsUpdating = true;
             
-            bool IsChecked;
+            bool loopbackState;
             //Update the 'IsChecked' state of checkbox, Don't set any 'IsChecked' state.
-            _sDevManager.GetCaptureLoopbackState(MMCaptureDeviceId, out IsChecked);
+            _sDevManager.GetCaptureLoopbackState(MMCaptureDeviceId, out loopbackState);
             
-            this.IsChecked = IsChecked;
+            this.IsChecked = loopbackState;
             IsUpdating = false;
         }
     }

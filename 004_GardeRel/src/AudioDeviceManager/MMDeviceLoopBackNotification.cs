@@ -34,7 +34,7 @@ namespace AudioDeviceManager
             {
                 if (key.Equals(PropertyKeys.PKEY_LoopbackStateProperty))
                 {
-                    this.loopBackCheckBox.UpdateUILookbackState();
+                    this.loopBackCheckBox.UpdateUILoopbackState();
                 }
             }));
         }

@@ -57,15 +57,15 @@ namespace AudioDeviceManager
 
         private static void OnMMDeviceIdPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            WindowsMuteCheckbox WindowsMuteCheckbox = (WindowsMuteCheckbox)d;
-            WindowsMuteCheckbox.m_MMDeviceID = WindowsMuteCheckbox.MMDeviceID;
-            WindowsMuteCheckbox.UpdateAudioDevice();
+            WindowsMuteCheckbox muteCheckbox = (WindowsMuteCheckbox)d;
+            muteCheckbox.m_MMDeviceID = muteCheckbox.MMDeviceID;
+            muteCheckbox.UpdateAudioDevice();
         }
 
         private static void OnUseDefaultDeviceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            WindowsMuteCheckbox WindowsMuteCheckbox = (WindowsMuteCheckbox)d;
-             WindowsMuteCheckbox.m_UseDefaultDevice = (bool)e.NewValue;
+            WindowsMuteCheckbox muteCheckbox = (WindowsMuteCheckbox)d;
+             muteCheckbox.m_UseDefaultDevice = (bool)e.NewValue;
         }
 
         private void WindowsMuteCheckBox_Loaded(object sender, RoutedEventArgs e)
@@ -363,9 +363,9 @@ namespace AudioDeviceManager
     public class MMDeviceMuteNotification : IMMNotificationClient
     {
         private WindowsMuteCheckbox windowsMuteCheckbox;
-        public MMDeviceMuteNotification(WindowsMuteCheckbox windowsVolumeCheckbox)
+        public MMDeviceMuteNotification(WindowsMuteCheckbox windowsMuteCheckbox)
         {
-            windowsMuteCheckbox = windowsVolumeCheckbox;
+            this.windowsMuteCheckbox = windowsMuteCheckbox;
         }
 
         /// <summary>

@@ -180,7 +180,7 @@ namespace AudioDeviceManager
                 }
                 else
                 {
-                    Value = Scale(m_MMDeviceVolume.Channels[ (int)Channel.Value-1].VolumeLevelScalar, 0, 1, this.PART_WVSlider.Minimum, this.PART_WVSlider.Maximum);
+                    Value = Scale(m_MMDeviceVolume.Channels[ Channel.Value-1].VolumeLevelScalar, 0, 1, this.PART_WVSlider.Minimum, this.PART_WVSlider.Maximum);
                 }
             }
             else
@@ -197,7 +197,7 @@ namespace AudioDeviceManager
                     }
                     else if (m_MMDeviceVolume.Channels.Count >= Channel.Value)
                     {
-                        Value = Scale(m_MMDeviceVolume.Channels[(int)Channel.Value - 1].VolumeLevelScalar, 0, 1, this.PART_WVSlider.Minimum, this.PART_WVSlider.Maximum);
+                        Value = Scale(m_MMDeviceVolume.Channels[Channel.Value - 1].VolumeLevelScalar, 0, 1, this.PART_WVSlider.Minimum, this.PART_WVSlider.Maximum);
                     }
                 }
                 else
@@ -278,9 +278,9 @@ namespace AudioDeviceManager
             List<Int32> channelslist = new List<int>();
             switch (mixerformatchannels)
             {
-                case 4: channelslist =  new List<int> { 1, 4 }; return channelslist;
-                case 6: channelslist = new List<int> { 1, 2, 3, 4 }; return channelslist;
-                case 8: channelslist = new List<int> { 1, 2, 3, 4, 5 }; return channelslist;
+                case 4: return new List<int> { 1, 4 };
+                case 6: return new List<int> { 1, 2, 3, 4 };
+                case 8: return new List<int> { 1, 2, 3, 4, 5 };
                 default: return channelslist;
             }
         }
@@ -616,7 +616,7 @@ namespace AudioDeviceManager
         /// </summary>
         private static Double Scale(Double value, Double MinValue, Double MaxValue, Double MinScaledValue, Double MaxScaledValue)
         {
-            Double scale = ((double)(value - MinValue)) / ((double)(MaxValue - MinValue));
+            Double scale = (value - MinValue) / (MaxValue - MinValue);
             return scale * (MaxScaledValue - MinScaledValue) + MinScaledValue;
         }
 
@@ -648,23 +648,23 @@ namespace AudioDeviceManager
         /// </summary>
         private static Object OnCoerceValue(System.Windows.DependencyObject d, Object baseValue)
         {
-            WindowsVolumeSlider spl = (WindowsVolumeSlider)d;
+            WindowsVolumeSlider wvs = (WindowsVolumeSlider)d;
             Double value = (Double)baseValue;
             Double coercedValue = value;
             //apply the coercion.
-            if (value >= spl.Minimum && value <= spl.Maximum)
+            if (value >= wvs.Minimum && value <= wvs.Maximum)
             {
                 coercedValue = value;
             }
             else
             {
-                if (value < spl.Minimum)
+                if (value < wvs.Minimum)
                 {
-                    coercedValue = spl.Minimum;
+                    coercedValue = wvs.Minimum;
                 }
-                if (value > spl.Maximum)
+                if (value > wvs.Maximum)
                 {
-                    coercedValue = spl.Maximum;
+                    coercedValue = wvs.Maximum;
                 }
             }
             return coercedValue;
@@ -679,8 +679,7 @@ namespace AudioDeviceManager
             // Value and slider ranges are made equal in Loaded, so this is normally an identity
             // mapping. With IsUpdating set, the slider's ValueChanged returns early, so setting
             // Value from outside moves the thumb without changing the device volume.
-            double nScale = Scale(wvs.Value, wvs.Minimum, wvs.Maximum, wvs.PART_WVSlider.Minimum, wvs.PART_WVSlider.Maximum);
-            wvs.PART_WVSlider.Value = nScale;
+            wvs.PART_WVSlider.Value = Scale(wvs.Value, wvs.Minimum, wvs.Maximum, wvs.PART_WVSlider.Minimum, wvs.PART_WVSlider.Maximum);
             wvs.IsUpdating = false;
         }
         #endregion

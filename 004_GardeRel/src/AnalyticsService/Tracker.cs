@@ -271,8 +271,7 @@ namespace AnalyticsService
 			String userOemName = null;
 
 			// Get OEM system name from registry
-			RegistryKey oemKey = Registry.LocalMachine;
-			RegistryKey oemVersionProductNameKey = oemKey.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\BIOS");
+			RegistryKey oemVersionProductNameKey = Registry.LocalMachine.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\BIOS");
 			if (oemVersionProductNameKey != null)
 			{
 				try
@@ -304,8 +303,7 @@ namespace AnalyticsService
 			String OsVersion = String.Empty;
 
 			// Get OS product version from registry
-			RegistryKey windowsKey = Registry.LocalMachine;
-			RegistryKey versionKey = windowsKey.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
+			RegistryKey versionKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
 			if (versionKey != null)
 			{
 				try
@@ -334,16 +332,15 @@ namespace AnalyticsService
 					case "6.3":
 						{
 							int OsMajorVersion = 0;
-							RegistryKey OsMajorVersionKey = Registry.LocalMachine;
-							RegistryKey miarVersionKey = OsMajorVersionKey.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
-							if (miarVersionKey != null)
+							RegistryKey majorVersionKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
+							if (majorVersionKey != null)
 							{
 								try
 								{
-									OsMajorVersion = int.Parse(miarVersionKey.GetValue("CurrentMajorVersionNumber").ToString());
+									OsMajorVersion = int.Parse(majorVersionKey.GetValue("CurrentMajorVersionNumber").ToString());
 								}
 								catch { }
-								miarVersionKey.Close();
+								majorVersionKey.Close();
 							}
 
 							if (OsMajorVersion == 10)

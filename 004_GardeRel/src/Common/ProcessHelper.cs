@@ -14,14 +14,12 @@ namespace Common
         {
             Process process;
             string exePath;
-            string exeName;
             try
             {
                 using (process = Process.GetProcessById(processID))
                 {
                     exePath = process.MainModule.FileName;
-                    exeName = Path.GetFileName(exePath);
-                    return exeName;
+                    return Path.GetFileName(exePath);
                 }
             }
 
@@ -41,8 +39,7 @@ namespace Common
                             {
                                 try
                                 {
-                                    string name = (String)mgmtObject["Name"];
-                                    return name;
+                                    return (String)mgmtObject["Name"];
                                 }
                                 catch (Exception ex) { Console.WriteLine(ex.Message); }
                             }

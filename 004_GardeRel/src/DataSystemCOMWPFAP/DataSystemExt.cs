@@ -668,7 +668,7 @@ namespace DataSystemCOMWPFAP
                 // RoutedPropertyChangedEventHandler<uint>, or AddEventHandler throws and no
                 // adapter is stored.
                 RoutedPropertyChangedEventHandler<uint> eh = ((object sender, RoutedPropertyChangedEventArgs<uint> e) => {
-                Value = (uint)(e.NewValue);
+                Value = e.NewValue;
                 });
 
                 // Kept in a field so Detached removes the same delegate instance.
@@ -723,7 +723,7 @@ namespace DataSystemCOMWPFAP
                 set
                 {
                     DataSystem.IValueFloat item = (DataSystem.IValueFloat)_commonAP.ValueList[0];
-                    item.Set((float)value);
+                    item.Set(value);
                 }
             }
 

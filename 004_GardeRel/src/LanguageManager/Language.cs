@@ -335,12 +335,12 @@ namespace LanguageManager
         {
             _languageManagerCOM = new LanguageManagerCOMLib.LanguageManagerCOMClass();
             // Registration makes the manager call LanguageChanged on this control.
-            _languageManagerCOM.RegisterNotificationClient((LanguageManagerCOMLib.ILanguageNotificationClient)this);
+            _languageManagerCOM.RegisterNotificationClient(this);
         }
 
         private void CleanManagerCOM()
         {
-            _languageManagerCOM.UnregisterNotificationClient((LanguageManagerCOMLib.ILanguageNotificationClient)this);
+            _languageManagerCOM.UnregisterNotificationClient(this);
             _languageManagerCOM = null;
         }
 

@@ -38,7 +38,7 @@ namespace LanguageManager
 
             this.resources = resources;
             languageManagerCOM = new LanguageManagerCOMLib.LanguageManagerCOMClass();
-            languageManagerCOM.RegisterNotificationClient((LanguageManagerCOMLib.ILanguageNotificationClient)this);
+            languageManagerCOM.RegisterNotificationClient(this);
 
             LanguageManagerCOMLib.ENhLanguage currentLanguage;
             languageManagerCOM.GetNhLanguage(out currentLanguage);
@@ -55,7 +55,7 @@ namespace LanguageManager
 
         public void UninitializeUILanguage()
         {
-            languageManagerCOM.UnregisterNotificationClient((LanguageManagerCOMLib.ILanguageNotificationClient)this);
+            languageManagerCOM.UnregisterNotificationClient(this);
             isInitialized = false;
         }
 

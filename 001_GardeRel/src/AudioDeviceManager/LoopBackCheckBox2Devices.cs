@@ -49,8 +49,8 @@ namespace AudioDeviceManager
 
         private static void OnMMDeviceIdChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            LoopBackCheckBox2Devices thisU = (LoopBackCheckBox2Devices)d;
-            thisU.UpdateState();
+            LoopBackCheckBox2Devices checkBox = (LoopBackCheckBox2Devices)d;
+            checkBox.UpdateState();
         }
 
         void LoopBackCheckBox2Devices_Unchecked(object sender, RoutedEventArgs e)
@@ -103,20 +103,20 @@ namespace AudioDeviceManager
                 return;
             }
 
-            bool b1 = false;
-            bool b2 = false;
+            bool loopback1 = false;
+            bool loopback2 = false;
             if (MMDeviceId1 != null)
             {
-                _sDevManager.GetCaptureLoopbackState(MMDeviceId1, out b1);
+                _sDevManager.GetCaptureLoopbackState(MMDeviceId1, out loopback1);
             }
             if (MMDeviceId2 != null)
             {
-                _sDevManager.GetCaptureLoopbackState(MMDeviceId2, out b2);
+                _sDevManager.GetCaptureLoopbackState(MMDeviceId2, out loopback2);
             }
             // Checked if either device has loopback on. If this changes IsChecked, Checked or
             // Unchecked fire and write the value to both devices, so one on and one off ends with
             // both on.
-            this.IsChecked = b1 || b2;
+            this.IsChecked = loopback1 || loopback2;
         }
     }
 }

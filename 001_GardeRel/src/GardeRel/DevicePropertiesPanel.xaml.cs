@@ -51,7 +51,7 @@ namespace GardeRel
         {
             this.InitializeComponent();
             this.PropertyChanged += OnPropertyChanged;
-            this.Loaded += AudioFormatSelector_Loaded;
+            this.Loaded += DevicePropertiesPanel_Loaded;
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace GardeRel
         {
             if (Device != null)
             {
-                Device.PropertyChanged -= _currentAudioDevice_PropertyChanged;
+                Device.PropertyChanged -= Device_PropertyChanged;
                 Device.Dispose();
             }
             Device = null;
@@ -75,7 +75,7 @@ namespace GardeRel
                 // attached, so these first values come from here.
                 DataFlow = Device.DataFlow;
                 UpdateStereoState();
-                Device.PropertyChanged += _currentAudioDevice_PropertyChanged;
+                Device.PropertyChanged += Device_PropertyChanged;
                 RtkFxController = AudioDeviceManager.DaltazoFxController.BuildController(Device);
             }
             NotifyPropertyChanged("Device");
@@ -84,11 +84,11 @@ namespace GardeRel
 
         private static void OnMMDeviceIdPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            DevicePropertiesPanel thisU = (DevicePropertiesPanel)d;
-            thisU.UpdateDevice(thisU.MMDeviceID);
+            DevicePropertiesPanel panel = (DevicePropertiesPanel)d;
+            panel.UpdateDevice(panel.MMDeviceID);
         }
 
-        void _currentAudioDevice_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void Device_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if(e.PropertyName == "MixerFormat")
             {
@@ -111,12 +111,12 @@ namespace GardeRel
         {
             // Stereo only when both the mixer format and the endpoint volume report exactly 2
             // channels. For example, mixer 2 and endpoint 6 gives false. Device must be non-null.
-            bool fxAudioFormat = (Device.MixerFormat.Channels == 2);
-            bool driverProperty = (Device.GetMMDevice().AudioEndpointVolume.Channels.Count == 2);
-            IsStereo = fxAudioFormat && driverProperty;
+            bool mixerIsStereo = (Device.MixerFormat.Channels == 2);
+            bool endpointIsStereo = (Device.GetMMDevice().AudioEndpointVolume.Channels.Count == 2);
+            IsStereo = mixerIsStereo && endpointIsStereo;
         }
 
-        void AudioFormatSelector_Loaded(object sender, RoutedEventArgs e)
+        void DevicePropertiesPanel_Loaded(object sender, RoutedEventArgs e)
         {
             m_MMDeviceID = MMDeviceID;
         }

@@ -10,16 +10,16 @@ namespace GardeRel
         /// Always loads ThemeCassini. After a failure it logs and tries once more, so a second
         /// failure reaches the caller.
         /// </summary>
-        public static void LoadAssociatedTheme(ResourceDictionary control)
+        public static void LoadAssociatedTheme(ResourceDictionary resources)
         {
             try
             {
-                NhSMTheme.ThemeManager.LoadTheme(control, "ThemeCassini");
+                NhSMTheme.ThemeManager.LoadTheme(resources, "ThemeCassini");
             }
             catch(Exception ex)
             {
                 Console.WriteLine(ex.Message);
-                NhSMTheme.ThemeManager.LoadTheme(control, "ThemeCassini");
+                NhSMTheme.ThemeManager.LoadTheme(resources, "ThemeCassini");
             }
 
         }

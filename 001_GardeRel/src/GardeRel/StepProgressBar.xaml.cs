@@ -81,7 +81,7 @@ namespace GardeRel
         DependencyProperty.Register("BlockCount",
                                     typeof(Int32),
                                     typeof(StepProgressBar),
-                                    new UIPropertyMetadata((Int32)44, (o, e) =>
+                                    new UIPropertyMetadata(44, (o, e) =>
                                     {
                                       ((StepProgressBar)o).Update();
                                     }));
@@ -148,7 +148,7 @@ namespace GardeRel
         DependencyProperty.Register("BlockOnBrush",
                                     typeof(Brush),
                                     typeof(StepProgressBar),
-                                    new UIPropertyMetadata((Brush)new SolidColorBrush(Color.FromRgb(21, 145, 196)), (o, e) =>
+                                    new UIPropertyMetadata(new SolidColorBrush(Color.FromRgb(21, 145, 196)), (o, e) =>
                                     {
                                       ((StepProgressBar)o).Update();
                                     }));
@@ -170,7 +170,7 @@ namespace GardeRel
         DependencyProperty.Register("BlockOffBrush",
                                     typeof(Brush),
                                     typeof(StepProgressBar),
-                                    new UIPropertyMetadata((Brush)new SolidColorBrush(Color.FromRgb(45, 50, 52)), (o, e) =>
+                                    new UIPropertyMetadata(new SolidColorBrush(Color.FromRgb(45, 50, 52)), (o, e) =>
                                     {
                                       ((StepProgressBar)o).Update();
                                     }));
@@ -193,7 +193,7 @@ namespace GardeRel
     /// <summary>
     /// The first draw happens here, because Update does nothing before IsLoaded is true.
     /// </summary>
-    void UserControl_Loaded_1(object sender, RoutedEventArgs e)
+    void UserControl_Loaded(object sender, RoutedEventArgs e)
     {
       Update();
     }

@@ -116,8 +116,7 @@ namespace GardeRel.Data
                 this._controller.GetBackgroundAlpha(out alpha);
                 // Alpha runs 0 to 1 with 1 opaque. For example, alpha 0.75 reads as 25 percent,
                 // and 40 percent writes alpha 0.6.
-                float transparency = (1 - alpha) * 100;
-                return transparency;
+                return (1 - alpha) * 100;
             }
 
             set

@@ -1413,7 +1413,7 @@ namespace AudioDeviceManager
         {
             get
             {
-                return GetSideLevell();
+                return GetSideLevel();
             }
             set
             {
@@ -1421,7 +1421,7 @@ namespace AudioDeviceManager
             }
         }
 
-        private float GetSideLevell()
+        private float GetSideLevel()
         {
             float fdB = 0;
             float fLevel = 0;
@@ -1559,7 +1559,7 @@ namespace AudioDeviceManager
             try
             {
                 AudioDevice device = (AudioDevice)obj;
-                return (ID == (obj as AudioDevice).ID);
+                return (ID == device.ID);
             }
             catch
             {
@@ -1678,7 +1678,7 @@ namespace AudioDeviceManager
 
         public bool isProductDevice(PropertyKey PKEY_ProductDevice)
         {
-            bool eNoiseReductionEnabled = false;
+            bool bProduct = false;
             try
             {
                 // True only when the property holds a boxed uint equal to 1. Any other value, any
@@ -1686,13 +1686,13 @@ namespace AudioDeviceManager
                 PropertyStoreProperty property = _mmDevice.Properties[PKEY_ProductDevice];
                 if (property != null)
                 {
-                    eNoiseReductionEnabled = ((uint)property.Value == 1);
+                    bProduct = ((uint)property.Value == 1);
                 }
             }
             catch
             {
             }
-            return eNoiseReductionEnabled;
+            return bProduct;
         }
 
         public int OnNotify(

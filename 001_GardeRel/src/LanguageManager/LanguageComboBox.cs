@@ -114,7 +114,7 @@ namespace LanguageManager
             }
             else
             {
-                List<Language> obsLanguageList = new List<Language>();
+                List<Language> languageList = new List<Language>();
 
                 // Reused across iterations; each GetType call overwrites it before it is wrapped.
                 ENhLanguage aLanguage = default(ENhLanguage);
@@ -128,10 +128,10 @@ namespace LanguageManager
 
                     li.GetType(ref aLanguage);
 
-                    obsLanguageList.Add(new Language(aLanguage));
+                    languageList.Add(new Language(aLanguage));
                 }
 
-                ItemsSource = obsLanguageList;
+                ItemsSource = languageList;
             }
         }
         /// <summary>
@@ -142,9 +142,9 @@ namespace LanguageManager
         {
             ENhLanguage eLang;
 
-            ILanguageManager _languageManager = new LanguageManagerCOMClass();
+            ILanguageManager languageManager = new LanguageManagerCOMClass();
 
-           _languageManager.GetNhLanguage(out eLang);
+           languageManager.GetNhLanguage(out eLang);
 
             SelectedItem = new Language(eLang);
         }

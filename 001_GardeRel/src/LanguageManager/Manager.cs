@@ -120,18 +120,18 @@ namespace LanguageManager
         private void LoadResources(ResourceDictionary destResources, ENhLanguage eLang)
         {
             ResourceDictionary dict = new ResourceDictionary();
-            Language langEnu = new Language(eLang);
+            Language language = new Language(eLang);
             
             string file = null;
             if (locType == LocalizationResourceType.LocalizationFileGenerated)
             {
                 // For "de-DE" this gives "Localization\Localization.de-DE.xaml".
-                file = "Localization\\Localization." + langEnu.CodeName + ".xaml";
+                file = "Localization\\Localization." + language.CodeName + ".xaml";
             }
             else if (locType == LocalizationResourceType.DefaultMVSLocalizationFiles)
             {
                 // For "de-DE" this gives "Localization\de-DE\LocalizationDictionary.de-DE.xaml".
-                file = "Localization\\" + langEnu.CodeName + "\\LocalizationDictionary." + langEnu.CodeName + ".xaml";
+                file = "Localization\\" + language.CodeName + "\\LocalizationDictionary." + language.CodeName + ".xaml";
             }
 
             string assemblyShortName = typeof(Manager).Assembly.GetName().Name; // Another assembly cannot be referenced hardcoded

@@ -1,6 +1,4 @@
 using AnalyticsService;
-using GardeRel.Properties;
-using GardeRel.Registry;
 using GardeRel.Tools;
 using GardeRel.SoundTrackerPages;
 using NahimicV3SettingsWPFControls.Properties;

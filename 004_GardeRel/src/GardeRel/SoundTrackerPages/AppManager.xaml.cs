@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Timers;
 using System.Collections;
-using GardeRel.Properties;
 using Microsoft.Win32;
 using Analytics = AnalyticsService.Tracker;
 

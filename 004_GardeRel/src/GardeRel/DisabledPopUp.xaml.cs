@@ -133,13 +133,13 @@ namespace GardeRel
             {
                 AudioDevice audioDevice = (AudioDevice)DevicesList.SelectedItem;
                 // Maps the NAudio flow to the matching value of the device manager library.
-                EDataFlow device = (_dataFlow == DataFlow.Render) ? EDataFlow.eRender : EDataFlow.eCapture;
+                EDataFlow dataFlow = (_dataFlow == DataFlow.Render) ? EDataFlow.eRender : EDataFlow.eCapture;
                 // A disabled device is enabled first and only then made default.
                 if (!audioDevice.IsActive)
                 {
                     this.audioDeviceManager.SetDeviceState(audioDevice.ID, true);
                 }
-                this.audioDeviceManager.SetAsDefaultDevice(device, audioDevice.ID);
+                this.audioDeviceManager.SetAsDefaultDevice(dataFlow, audioDevice.ID);
                 // Toggles, so an open pop-up closes. With nothing selected the click does nothing
                 // and the pop-up stays open.
                 ShowPopUp = !_showpopup;
@@ -168,7 +168,7 @@ namespace GardeRel
 
             _mmDeviceCollection = _mmEnumerator.EnumerateAudioEndPoints(_dataFlow, NAudio.CoreAudioApi.DeviceState.Active | NAudio.CoreAudioApi.DeviceState.Disabled);
 
-            List<AudioDevice> ComaptibleDevices = new List<AudioDevice>();
+            List<AudioDevice> compatibleDevices = new List<AudioDevice>();
             CObservableSortedSet<AudioDevice> allDevices;
 
             if (_dataFlow == DataFlow.Capture)
@@ -183,12 +183,12 @@ namespace GardeRel
                 // sorted set.
                 if (((App)System.Windows.Application.Current).IsCompatible(audioDevice))
                 {
-                    ComaptibleDevices.Add(audioDevice);
+                    compatibleDevices.Add(audioDevice);
                 }
             }
             // Assigned through the property so both Devices and HasDevices raise change
             // notifications.
-            Devices = ComaptibleDevices;
+            Devices = compatibleDevices;
             if (DevicesList.Items.Count > 0)
             {
                 // Preselects the first device so OK works without a pick; an empty list leaves

@@ -139,10 +139,10 @@ namespace GardeRel {
                 {
                     NahimicSettingsControlLib.INSStore nsStore;
                     NahimicSettingsControl.s_NahimicSettings.OpenStore(out nsStore);
-                    NahimicSettingsControlLib.INSSetting nsIntegravity;
-                    nsStore.OpenSetting(NahimicSettingsControlLib.ENahimicSetting.NSetting_MicInVolume, out nsIntegravity);
+                    NahimicSettingsControlLib.INSSetting nsMicInVolume;
+                    nsStore.OpenSetting(NahimicSettingsControlLib.ENahimicSetting.NSetting_MicInVolume, out nsMicInVolume);
                     var floatValue = 0f;
-                    nsIntegravity.GetFloatSetting(out floatValue);
+                    nsMicInVolume.GetFloatSetting(out floatValue);
                     var sliderPercentagePosition = ((floatValue - PART_Slider.Minimum) / (PART_Slider.Maximum - PART_Slider.Minimum));
                     this.PART_Border.Width = this.PART_Slider.Width * sliderPercentagePosition;
                 }
@@ -194,10 +194,10 @@ namespace GardeRel {
                     // Mean of the two channels. Example: left 0.2 and right 0.4 give 0.3, and
                     // adding an integral-time setting of 10 gives 10.3 before clamping.
                     var energy = (leftEnergy + rightEnergy) / 2f;
-                    NahimicSettingsControlLib.INSSetting nsIntegravity;
-                    nsStore.OpenSetting(NahimicSettingsControlLib.ENahimicSetting.NSetting_MicInIntegralTime, out nsIntegravity);
+                    NahimicSettingsControlLib.INSSetting nsIntegralTime;
+                    nsStore.OpenSetting(NahimicSettingsControlLib.ENahimicSetting.NSetting_MicInIntegralTime, out nsIntegralTime);
                     var integrale = 0f;
-                    nsIntegravity.GetFloatSetting(out integrale);
+                    nsIntegralTime.GetFloatSetting(out integrale);
                     var value = integrale + energy;
                     
                     // Clamped to the bar's range, which also bounds the border width to the slider

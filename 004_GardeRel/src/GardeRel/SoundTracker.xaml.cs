@@ -59,7 +59,7 @@ namespace GardeRel
         /// <summary>
         /// Wired to NextPageButton's Click in the XAML.
         /// </summary>
-        private void AppManager_Loaded(object sender, RoutedEventArgs e)
+        private void NextPageButton_Click(object sender, RoutedEventArgs e)
         {
             this.BeginStoryboard(PagesGrid.Resources["GoToPage2Animation"] as Storyboard);
             ((App)Application.Current).AnalyticsTracker.SendAction(Analytics.Action.OpenAppManager);

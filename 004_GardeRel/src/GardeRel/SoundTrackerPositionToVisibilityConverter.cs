@@ -27,11 +27,11 @@ namespace GardeRel
         {
             if (value is SoundTrackerPosition)
             {
-                SoundTrackerPosition boolValue = (SoundTrackerPosition)value;
+                SoundTrackerPosition position = (SoundTrackerPosition)value;
                 string name = (string)parameter;
                 if (_stringToPosition.ContainsKey(name))
                 {
-                    return (boolValue == _stringToPosition[name]) ? Visibility.Hidden : Visibility.Visible;
+                    return (position == _stringToPosition[name]) ? Visibility.Hidden : Visibility.Visible;
                 }
             }
             // Thrown when the value is not a position or the parameter is not one of the four

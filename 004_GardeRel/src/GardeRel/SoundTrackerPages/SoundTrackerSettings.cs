@@ -282,7 +282,7 @@ namespace GardeRel.SoundTrackerPages
                 viewSizeByte = Marshal.SizeOf(bgData[0]) * bgData.Length;
 
                 // The stride is one row of BGRA pixels, width * 4 bytes.
-                bitmapImage.CopyPixels(bgData, renderTargetWidth * 4, 0);
+                bitmapImage.CopyPixels(bgData, renderTargetWidth * BPP, 0);
             }
             catch (Exception)
             {
@@ -471,32 +471,32 @@ namespace GardeRel.SoundTrackerPages
                 double horizontalPosOffset = gridLen / _displayBorderWidth;
                 double verticalPosOffset = gridLen / _displayBorderHeight;
 
-                double hRDPX = _soundTracker.Position.Item1;
-                double vRDPX = _soundTracker.Position.Item2;
+                double horizontalPos = _soundTracker.Position.Item1;
+                double verticalPos = _soundTracker.Position.Item2;
 
                 // A coordinate is only moved when it is past the limit on its own side of the
                 // center.
-                if (hRDPX < 0 && hRDPX < horizontalPosOffset - 1)
+                if (horizontalPos < 0 && horizontalPos < horizontalPosOffset - 1)
                 {
-                    hRDPX = horizontalPosOffset - 1;
+                    horizontalPos = horizontalPosOffset - 1;
                 }
-                else if (hRDPX > 0 && hRDPX > 1 - horizontalPosOffset)
+                else if (horizontalPos > 0 && horizontalPos > 1 - horizontalPosOffset)
                 {
-                    hRDPX = 1 - horizontalPosOffset;
+                    horizontalPos = 1 - horizontalPosOffset;
                 }
 
-                if (vRDPX < 0 && vRDPX < verticalPosOffset - 1)
+                if (verticalPos < 0 && verticalPos < verticalPosOffset - 1)
                 {
-                    vRDPX = verticalPosOffset - 1;
+                    verticalPos = verticalPosOffset - 1;
                 }
-                else if (vRDPX > 0 && vRDPX > 1 - verticalPosOffset)
+                else if (verticalPos > 0 && verticalPos > 1 - verticalPosOffset)
                 {
-                    vRDPX = 1 - verticalPosOffset;
+                    verticalPos = 1 - verticalPosOffset;
                 }
 
                 // Writing Position back raises another PropertyChanged, but only a "Size" change
                 // re-enters this block.
-                _soundTracker.Position = new Tuple<double, double>(hRDPX, vRDPX);
+                _soundTracker.Position = new Tuple<double, double>(horizontalPos, verticalPos);
             }
         }
 

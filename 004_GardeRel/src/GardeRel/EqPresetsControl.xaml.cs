@@ -30,8 +30,8 @@ namespace GardeRel
         /// </summary>
         private static void OnNSProfileIdChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            EqPresetsControl outputDevicesControl = (EqPresetsControl)d;
-            outputDevicesControl.UpdateProfile();
+            EqPresetsControl control = (EqPresetsControl)d;
+            control.UpdateProfile();
         }
         #endregion
         #region Custom DepProperties
@@ -77,7 +77,6 @@ namespace GardeRel
         private void UpdateProfile()
         {
             INSProfile nsprofile = null;
-            Guid id = NSProfileId;
             //open existent profile
             NahimicSettingsControl.s_NahimicSettings.OpenProfile(NSProfileId, out nsprofile);
             // Assigning through the property runs OnProfileChanged, which reads the registry
@@ -275,16 +274,15 @@ namespace GardeRel
                 string profileid = Profile.ID.ToString();
                 // For example, the profile id yields "Custom_" followed by the 36-character GUID
                 // text, giving one custom preset per profile.
-                string customEQPresetName = "Custom_" + profileid;
-                return customEQPresetName;
+                return "Custom_" + profileid;
             }
         }
 
         private INSStore OpenProfileStore()
         {
-            INSStore outputDeviceStore;
-            Profile.INSProfile.OpenStore(out outputDeviceStore);
-            return outputDeviceStore;
+            INSStore profileStore;
+            Profile.INSProfile.OpenStore(out profileStore);
+            return profileStore;
         }
 
         private INSStore OpenEqPresetStore(EEqPresetType type)

@@ -115,8 +115,7 @@ namespace GardeRel
                     {
                         INSProfile profile = null;
                         NahimicSettingsControl.s_NahimicSettings.GetProfile(i, out profile);
-                        NSProfile nsProfile = new NSProfile(profile);
-                        _applicationProfiles.Add(nsProfile);
+                        _applicationProfiles.Add(new NSProfile(profile));
                     }
                 }
                 return _applicationProfiles;
@@ -215,9 +214,8 @@ namespace GardeRel
         {
             INSProfile application_profile;
             DefaultApplication.GetProfile(out application_profile);
-            NSProfile application_nsProfile = new NSProfile(application_profile);
 
-            ApplicationCurrentProfile = application_nsProfile;
+            ApplicationCurrentProfile = new NSProfile(application_profile);
         }
 
         private void SetApplicationCurrentProfile(NSProfile profile)

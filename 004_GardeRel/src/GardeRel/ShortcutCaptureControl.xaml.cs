@@ -566,7 +566,7 @@ namespace GardeRel
             System.Text.StringBuilder sb = new System.Text.StringBuilder(512);
             // GetKeyNameTextW takes a keyboard-message lParam, with the scan code in bits 16-23.
             // The extended-key bit 24 is never set here.
-            uint lparm = (uint)(MapVirtualKeyW(rShift, /*MAPVK_VK_TO_VSC*/ 0) << 16);
+            uint lparm = MapVirtualKeyW(rShift, /*MAPVK_VK_TO_VSC*/ 0) << 16;
             // A byte whose name lookup returns 0 adds nothing to the text. The buffer is reused,
             // so its content is read only after a successful call.
             if (GetKeyNameTextW(lparm, sb, 512) != 0)
@@ -600,19 +600,19 @@ namespace GardeRel
                 shortcut = "RAlt";
             }
 
-            lparm = (uint)(MapVirtualKeyW(rCtrl, /*MAPVK_VK_TO_VSC*/ 0) << 16);
+            lparm = MapVirtualKeyW(rCtrl, /*MAPVK_VK_TO_VSC*/ 0) << 16;
             if (GetKeyNameTextW(lparm, sb, 512) != 0)
             {
                 shortcut += '+' + sb.ToString();
             }
 
-            lparm = (uint)(MapVirtualKeyW(rAlt, /*MAPVK_VK_TO_VSC*/ 0) << 16);
+            lparm = MapVirtualKeyW(rAlt, /*MAPVK_VK_TO_VSC*/ 0) << 16;
             if (GetKeyNameTextW(lparm, sb, 512) != 0)
             {
                 shortcut += '+' + sb.ToString();
             }
 
-            lparm = (uint)(MapVirtualKeyW(rWindow, /*MAPVK_VK_TO_VSC*/ 0) << 16);
+            lparm = MapVirtualKeyW(rWindow, /*MAPVK_VK_TO_VSC*/ 0) << 16;
             if (GetKeyNameTextW(lparm, sb, 512) != 0)
             {
                 shortcut += '+' + sb.ToString();

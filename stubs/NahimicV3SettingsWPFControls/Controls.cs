@@ -391,13 +391,3 @@ namespace NahimicSettingsWPFControls
         }
     }
 }
-
-namespace NahimicV3SettingsWPFControls.Properties
-{
-    /// <summary>
-    /// The library's resources namespace, which callers import; they use nothing from it.
-    /// </summary>
-    internal static class Resources
-    {
-    }
-}

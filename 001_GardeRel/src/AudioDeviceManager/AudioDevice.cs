@@ -762,7 +762,7 @@ namespace AudioDeviceManager
                             IKsJackDescription pJackDesc;
                             Guid IID_IKsJackDescription = typeof(IKsJackDescription).GUID;
                             Object intf;
-                            pPart.Activate(1/*CLSCTX_ALL*/, ref IID_IKsJackDescription, out intf);
+                            pPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IKsJackDescription, out intf);
                             pJackDesc = (IKsJackDescription)intf;
                             if (pJackDesc != null)
                             {
@@ -995,7 +995,7 @@ namespace AudioDeviceManager
             IPart ipart = null;
             try
             {
-                part.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                part.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                 if (intf != null)
                 {
                     if (index == 0)
@@ -1037,7 +1037,7 @@ namespace AudioDeviceManager
             
             try
             {
-               part.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+               part.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                
                part.EnumPartsIncoming(out pParts);
                if (pParts != null)
@@ -1056,7 +1056,7 @@ namespace AudioDeviceManager
                             ipart.GetName(out sName);
                             if (sName == name)
                             {
-                                ipart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                                ipart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                                 if (intf != null)
                                     return ipart;
                             }
@@ -1122,7 +1122,7 @@ namespace AudioDeviceManager
                 if (_FrontPart != null)
                 {
                     Object intf;
-                    _FrontPart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                    _FrontPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                     if (intf != null)
                     {
                         IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1144,7 +1144,7 @@ namespace AudioDeviceManager
             return fLevel;
         }
 
-        private void SetFrontLevel(float dB)
+        private void SetFrontLevel(float ratio)
         {
             float fMin = 0;
             float fMax = 100;
@@ -1155,7 +1155,7 @@ namespace AudioDeviceManager
                 if (_FrontPart != null)
                 {
                     Object intf;
-                    _FrontPart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                    _FrontPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                     if (intf != null)
                     {
                         IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1165,7 +1165,7 @@ namespace AudioDeviceManager
                         // fMax + 20 * log10(value). With fMax 0, 0.5 gives about -6.02 dB and 1.0
                         // gives fMax itself. The value must be above 0, because Log10 of 0 is
                         // negative infinity and Log10 of a negative number is NaN.
-                        iPos = (fMax + (20 * Math.Log10(dB)));
+                        iPos = (fMax + (20 * Math.Log10(ratio)));
                         itf.SetLevelUniform((float)iPos, Guid.Empty);
                     }
                 }
@@ -1205,7 +1205,7 @@ namespace AudioDeviceManager
                 if (_RearPart != null)
                 {
                     Object intf;
-                    _RearPart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                    _RearPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                     if (intf != null)
                     {
                         IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1222,7 +1222,7 @@ namespace AudioDeviceManager
             return fLevel;
         }
 
-        private void SetRearLevel(float dB)
+        private void SetRearLevel(float ratio)
         {
             float fMin = 0;
             float fMax = 100;
@@ -1233,7 +1233,7 @@ namespace AudioDeviceManager
                 if (_RearPart != null)
                 {
                     Object intf;
-                    _RearPart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                    _RearPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                     if (intf != null)
                     {
                         IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1241,7 +1241,7 @@ namespace AudioDeviceManager
 
                         // Same conversion as the front channel: fMax + 20 * log10(value), so 1.0
                         // maps to the top of the range.
-                        iPos = (fMax + (20 * Math.Log10(dB)));
+                        iPos = (fMax + (20 * Math.Log10(ratio)));
                         itf.SetLevelUniform((float)iPos, Guid.Empty);
                     }
                 }
@@ -1281,7 +1281,7 @@ namespace AudioDeviceManager
                 if (_SubwooferPart != null)
                 {
                     Object intf;
-                    _SubwooferPart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                    _SubwooferPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                     if (intf != null)
                     {
                         IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1298,7 +1298,7 @@ namespace AudioDeviceManager
             return fLevel;
         }
 
-        private void SetSubLevel(float dB)
+        private void SetSubLevel(float ratio)
         {
             float fMin = 0;
             float fMax = 100;
@@ -1309,7 +1309,7 @@ namespace AudioDeviceManager
                 if (_SubwooferPart != null)
                 {
                     Object intf;
-                    _SubwooferPart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                    _SubwooferPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                     if (intf != null)
                     {
                         IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1317,7 +1317,7 @@ namespace AudioDeviceManager
 
                         // Same conversion as the front channel: fMax + 20 * log10(value), so 1.0
                         // maps to the top of the range.
-                        iPos = (fMax + (20 * Math.Log10(dB)));
+                        iPos = (fMax + (20 * Math.Log10(ratio)));
                         itf.SetLevelUniform((float)iPos, Guid.Empty);
                     }
                 }
@@ -1357,7 +1357,7 @@ namespace AudioDeviceManager
                 if (_CenterPart != null)
                 {
                     Object intf;
-                    _CenterPart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                    _CenterPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                     if (intf != null)
                     {
                         IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1374,7 +1374,7 @@ namespace AudioDeviceManager
             return fLevel;
         }
 
-        private void SetCenterLevel(float dB)
+        private void SetCenterLevel(float ratio)
         {
             float fMin = 0;
             float fMax = 100;
@@ -1385,7 +1385,7 @@ namespace AudioDeviceManager
                 if (_CenterPart != null)
                 {
                     Object intf;
-                    _CenterPart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                    _CenterPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                     if (intf != null)
                     {
                         IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1393,7 +1393,7 @@ namespace AudioDeviceManager
 
                         // Same conversion as the front channel: fMax + 20 * log10(value), so 1.0
                         // maps to the top of the range.
-                        iPos = (fMax + (20 * Math.Log10(dB)));
+                        iPos = (fMax + (20 * Math.Log10(ratio)));
                         itf.SetLevelUniform((float)iPos, Guid.Empty);
                     }
                 }
@@ -1433,7 +1433,7 @@ namespace AudioDeviceManager
                 if (_SidePart != null)
                 {
                     Object intf;
-                    _SidePart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                    _SidePart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                     if (intf != null)
                     {
                         IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1450,7 +1450,7 @@ namespace AudioDeviceManager
             return fLevel;
         }
 
-        private void SetSideLevel(float dB)
+        private void SetSideLevel(float ratio)
         {
             float fMin = 0;
             float fMax = 100;
@@ -1461,7 +1461,7 @@ namespace AudioDeviceManager
                 if (_SidePart != null)
                 {
                     Object intf;
-                    _SidePart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                    _SidePart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                     if (intf != null)
                     {
                         IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1469,7 +1469,7 @@ namespace AudioDeviceManager
 
                         // Same conversion as the front channel: fMax + 20 * log10(value), so 1.0
                         // maps to the top of the range.
-                        iPos = (fMax + (20 * Math.Log10(dB)));
+                        iPos = (fMax + (20 * Math.Log10(ratio)));
                         itf.SetLevelUniform((float)iPos, Guid.Empty);
                     }
                 }
@@ -1488,7 +1488,7 @@ namespace AudioDeviceManager
             try
             {
                 Object intf;
-                _micBoostPart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                _micBoostPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                 if (intf != null)
                 {
                     IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1507,7 +1507,7 @@ namespace AudioDeviceManager
             try
             {
                 Object intf;
-                _micBoostPart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                _micBoostPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                 if (intf != null)
                 {
                     IAudioVolumeLevel itf = intf as IAudioVolumeLevel;
@@ -1530,7 +1530,7 @@ namespace AudioDeviceManager
             try
             {
                 Object intf;
-                _micBoostPart.Activate(1/*CLSCTX_ALL*/, ref IID_IAudioVolumeLevel, out intf);
+                _micBoostPart.Activate(1/*CLSCTX_INPROC_SERVER*/, ref IID_IAudioVolumeLevel, out intf);
                 if (intf != null)
                 {
                     IAudioVolumeLevel itf = intf as IAudioVolumeLevel;

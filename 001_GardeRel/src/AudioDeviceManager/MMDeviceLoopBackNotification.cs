@@ -38,7 +38,7 @@ namespace AudioDeviceManager
             AppCurrent.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
             {
                 if(key.Equals(PropertyKeys.PKEY_LoopbackStateProperty))
-                    loopBackCheckBox.UpdateUILookbackState();
+                    loopBackCheckBox.UpdateUILoopbackState();
             }));
         }
 

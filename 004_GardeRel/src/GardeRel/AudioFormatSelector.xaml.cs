@@ -332,12 +332,12 @@ namespace GardeRel
 
         /// <summary>
         /// Both flags must be true before a selection handler writes a format. isLoaded is set by
-        /// the first Loaded event. isLoaded2 is set only after the first device's UpdateFormat, so
+        /// the first Loaded event. isDeviceLoaded is set only after the first device's UpdateFormat, so
         /// the SelectedValue assignments made while filling the lists the first time do not push a
         /// format back to the device.
         /// </summary>
         private bool isLoaded = false;
-        private bool isLoaded2 = false;
+        private bool isDeviceLoaded = false;
 
         private DataFlow m_currentDataFlow;
         public DataFlow CurrentDataFlow
@@ -664,7 +664,7 @@ namespace GardeRel
                 _this._currentAudioDevice.PropertyChanged += _this._currentAudioDevice_PropertyChanged;
 
                 _this.UpdateFormat();
-                _this.isLoaded2 = true;
+                _this.isDeviceLoaded = true;
             }
             else
             {
@@ -737,7 +737,7 @@ namespace GardeRel
                 return;
             }
 
-            if (isLoaded && isLoaded2)
+            if (isLoaded && isDeviceLoaded)
             {
                 // The other two parts are taken from the current mixer format, so only the channel
                 // layout changes. Valid bits are preferred over the container size.
@@ -760,7 +760,7 @@ namespace GardeRel
                 return;
             }
 
-            if (isLoaded && isLoaded2)
+            if (isLoaded && isDeviceLoaded)
             {
                 // The channel count and bit depth are kept from the current mixer format, so only
                 // the sample rate changes.
@@ -780,7 +780,7 @@ namespace GardeRel
                 return;
             }
 
-            if (isLoaded && isLoaded2)
+            if (isLoaded && isDeviceLoaded)
             {
                 // The channel count and rate are kept from the current mixer format, so only the
                 // bit depth changes.
@@ -800,7 +800,7 @@ namespace GardeRel
                 return;
             }
 
-            if (isLoaded && isLoaded2)
+            if (isLoaded && isDeviceLoaded)
             {
                 // A capture entry carries all three parts, so it is applied as it is, without
                 // reading the mixer format.

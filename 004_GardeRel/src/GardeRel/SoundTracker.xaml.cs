@@ -1,7 +1,6 @@
 using AnalyticsService;
 using GardeRel.Tools;
 using GardeRel.SoundTrackerPages;
-using NahimicV3SettingsWPFControls.Properties;
 using System;
 using System.Management;
 using System.Windows;

@@ -1,7 +1,7 @@
 /* Stand-in for the audio driver's SoundTracker overlay renderer, SMDisplayClient.dll (not rebuilt here).
- * It exports, cdecl, the nine functions 001 SoundTrackerDisplay.cs declares, and draws nothing: a client
+ * It exports, cdecl, the nine functions SoundTrackerDisplay.cs declares, and draws nothing: a client
  * keeps its running flag, its target size and a copy of the background it is given, and the current
- * image is that background. Built with mingw-w64 beside GardeRel.exe (see 004_GardeRel/GardeRel.csproj). */
+ * image is that background. Built with mingw-w64 beside GardeRel.exe (see GardeRel/GardeRel.csproj). */
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>

@@ -312,8 +312,6 @@ namespace BootstrapperApplication
         public string GetEulaPath()
         {
             var ci = System.Globalization.CultureInfo.CurrentUICulture.ToString();
-            var path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(BootstrapperApplication).Assembly.Location), ci + ".rtf");
-
             string partialCi = (ci.Contains("-") ? ci.Substring(0, ci.LastIndexOf("-")) : ci) + "*";
 
             var d = new System.IO.DirectoryInfo(System.IO.Path.GetDirectoryName(typeof(BootstrapperApplication).Assembly.Location));
@@ -326,10 +324,10 @@ namespace BootstrapperApplication
                     return p;
                 }
             }
-            var path2 = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(BootstrapperApplication).Assembly.Location), "en-us.rtf");
-            if (System.IO.File.Exists(path2))
+            var defaultEulaPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(BootstrapperApplication).Assembly.Location), "en-us.rtf");
+            if (System.IO.File.Exists(defaultEulaPath))
             {
-                return path2;
+                return defaultEulaPath;
             }
             return null;
         }

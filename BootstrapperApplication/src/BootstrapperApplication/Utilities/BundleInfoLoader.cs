@@ -13,15 +13,15 @@ namespace BootstrapperApplication.Utilities
         /// </summary>
         public static BundleInfo Load()
         {
-            var resourceName = "BootstrapperApplicationData.xml";
+            var fileName = "BootstrapperApplicationData.xml";
             var path =
                 Path.Combine(
                     Path.GetDirectoryName(typeof (BootstrapperApplication).Assembly.Location),
-                    resourceName);
+                    fileName);
             var xmlSerializer = new XmlSerializer(typeof(BundleInfo));
-            using (var reader = new FileStream(path, FileMode.Open))
+            using (var stream = new FileStream(path, FileMode.Open))
             {
-                var xmlReader = XmlReader.Create(reader);
+                var xmlReader = XmlReader.Create(stream);
                 return (BundleInfo) xmlSerializer.Deserialize(xmlReader);
             }
         }
